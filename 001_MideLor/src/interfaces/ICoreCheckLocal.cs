@@ -1,0 +1,11 @@
+namespace MideLor.interfaces
+{
+    /// <summary>
+    /// Single entry point that runs all local checks.
+    /// </summary>
+    public interface ICoreCheckLocal
+    {
+        void CheckAll();
+
+    }
+}
