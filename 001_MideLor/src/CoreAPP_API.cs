@@ -6,7 +6,7 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using MideLor.config;
 using MideLor.debug;
-using CoreViewmodel;
+using static MideLor.CoreViewmodel;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Text;

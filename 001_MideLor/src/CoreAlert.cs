@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using CoreViewmodel;
+using static MideLor.CoreViewmodel;
 using MideLor.debug;
 using MideLor.helper;
 

@@ -10,7 +10,6 @@ using MideLor.db;
 using static MideLor.helper.ImageResourceExtension;
 using Xamarin.Essentials;
 using System.Reflection;
-using MideLor.rest;
 using MideLor.helper;
 
 namespace MideLor
@@ -412,7 +411,7 @@ namespace MideLor
                     {
                         _ = Task.Run(async () =>
                           {
-                              _ = CoreUserSync.Get_Pictures_From_API(new List<table_picture_list>() { Picture_List[0] });
+                              CoreUserSync.Get_Pictures_From_API(new List<table_picture_list>() { Picture_List[0] });
                           });
                     }
 

@@ -21,7 +21,7 @@ namespace MideLor
             {
 
                 // Start and stop tracking use the same label, which pairs the two calls.
-                var _worldguid = CorePerformance.Track("PushWELSATRA CorePushStart Start_Android Channel", true);
+                CorePerformance.Track("PushWELSATRA CorePushStart Start_Android Channel", true);
 
                 // Only Android 26 has Notification
                 if ((int)Build.VERSION.SdkInt >= 26)

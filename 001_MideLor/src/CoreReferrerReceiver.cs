@@ -28,7 +28,7 @@ namespace MideLor
                 
                 // The raw referrer is saved before parsing, so it is kept even if parsing fails
                 // later.
-                CoreRun.Save("App_Referral", referrer);
+                CoreRun.Save<string>("App_Referral", referrer);
 
                 CoreLog.debug("CoreReferrerReceiver install referrer found " + referrer, false);
 
@@ -61,29 +61,29 @@ namespace MideLor
                                             value = "FB";
                                         }
 
-                                        CoreRun.Save("Tracking_utm_source", value);
+                                        CoreRun.Save<string>("Tracking_utm_source", value);
 
                                         break;
                                     case "utm_medium":
-                                        CoreRun.Save("Tracking_utm_medium", value);
+                                        CoreRun.Save<string>("Tracking_utm_medium", value);
                                         break;
                                     case "utm_term":
-                                        CoreRun.Save("Tracking_utm_term", value);
+                                        CoreRun.Save<string>("Tracking_utm_term", value);
                                         break;
                                     case "utm_content":
-                                        CoreRun.Save("Tracking_utm_content", value);
+                                        CoreRun.Save<string>("Tracking_utm_content", value);
                                         break;
                                     case "utm_campaign":
-                                        CoreRun.Save("Tracking_utm_campaign", value);
+                                        CoreRun.Save<string>("Tracking_utm_campaign", value);
                                         break;
                                     case "campaigntype":
-                                        CoreRun.Save("Tracking_campaigntype", value);
+                                        CoreRun.Save<string>("Tracking_campaigntype", value);
                                         break;
                                     case "network":
-                                        CoreRun.Save("Tracking_network", value);
+                                        CoreRun.Save<string>("Tracking_network", value);
                                         break;
                                     case "campaignid":
-                                        CoreRun.Save("Tracking_campaignid", value);
+                                        CoreRun.Save<string>("Tracking_campaignid", value);
                                         break;
                                 }
                             }

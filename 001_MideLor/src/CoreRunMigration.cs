@@ -1,7 +1,6 @@
 using MideLor.config;
 using MideLor.debug;
 using MideLor.helper;
-using MideLor.interfaces.ui;
 using Forms9Patch;
 using System;
 using System.Collections.Generic;

@@ -10,13 +10,25 @@ namespace MideLor
     {
         Missing,
         Android,
-        iOS
+        iOS,
+        Device_Web,
+        Device_Android = Android,
+        Device_iOS = iOS
     }
 
     public enum CoreClockFormat
     {
         Clock_Format_UTC,
-        Clock_Format_Local
+        Clock_Format_Local,
+        Local,
+        Date,
+        DateTime,
+        DateAndTime,
+        Day,
+        DayLastUpdate,
+        LongDateTime,
+        MonthName,
+        SQLITE
     }
 
     public enum CoreSeasonCase

@@ -2,9 +2,7 @@ using System;
 
 using System.Collections.Generic;
 
-using if_CoreApp;
 
-using MideLor.shared.switches;
 using System.Threading.Tasks;
 using static MideLor.config.CoreConfig;
 using Xamarin.Forms;

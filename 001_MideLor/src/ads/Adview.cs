@@ -1,6 +1,5 @@
 using MideLor.config;
 using MideLor.debug;
-using MideLor.xaml;
 using System;
 using System.IO;
 using System.Net.Http;

@@ -1,7 +1,5 @@
 using MideLor.config;
 using MideLor.debug;
-using MideLor.vm;
-using MideLor.xaml;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

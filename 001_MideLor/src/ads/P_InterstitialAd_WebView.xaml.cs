@@ -1,5 +1,4 @@
 using MideLor.helper;
-using MideLor.browser;
 using MideLor.debug;
 using MideLor.config;
 

@@ -1,5 +1,4 @@
 using System;
-using MideLor.api;
 using System.IO;
 using System.Threading;
 using Xamarin.Essentials;

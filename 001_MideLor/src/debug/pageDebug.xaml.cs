@@ -1,6 +1,5 @@
 using System;
 using MideLor.helper;
-using MideLor.logic;
 using Forms9Patch;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,10 +3,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using Sentry;
 
-using MideLor.d2d;
-using MideLor.cfg;
-using MideLor.link;
-using MideLor.views;
 using MideLor.render;
 
 namespace MideLor.debug

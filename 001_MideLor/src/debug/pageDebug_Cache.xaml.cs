@@ -5,6 +5,34 @@ using Xamarin.Forms.Xaml;
 namespace MideLor.debug {
 	public partial class pageDebug_Cache : ContentPage {
 
+		// Fields shared by the three parts of this page.
+		private Entry MDID;
+		private Entry Topic;
+		private Entry Lang;
+		private Entry First_Start;
+		private Entry App_Rating;
+		private Entry App_Rating_Ago;
+		private Button App_Rating_Reset;
+		private Entry User_Reg;
+		private Entry User_Reg_Ago;
+		private Button User_Reg_Reset;
+		private Entry Facebook;
+		private Entry Facebook_Ago;
+		private Button Facebook_Reset;
+		private Entry App_Recommendations;
+		private Entry App_Recommendations_Ago;
+		private Button App_Recommendations_Reset;
+		private Entry Interstitial;
+		private Entry Interstitial_Ago;
+		private Button Interstitial_Reset;
+		private Entry Remote_Config;
+		private Entry Remote_Config_Ago;
+		private Button Remote_Config_Reset;
+		private Entry Key_For_Search;
+		private Entry Value_For_Search;
+		private Button Search_Button;
+		private StackLayout cache_list;
+
 		/// <summary>
 		/// Password input and debug content take their visibility from separate bindings, so both
 		/// may show at once.

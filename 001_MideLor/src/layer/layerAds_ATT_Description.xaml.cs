@@ -4,10 +4,8 @@ using Xamarin.Forms.Xaml;
 using MideLor.debug;
 
 using MideLor.config;
-using MideLor.storage;
 using MideLor.helper;
 
-using UmpClient;
 
 using MideLor.render;
 

@@ -1,14 +1,9 @@
 using System;
-using MideLor.screen;
-using MideLor.view;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using MideLor.data;
 using MideLor.debug;
-using MideLor.execute;
 using MideLor.helper;
-using MideLor.tool;
 
 namespace MideLor.layer;
 

@@ -1,6 +1,5 @@
 namespace MideLor.layer
 {
-	[Xamarin.Forms.Xaml.XamlFilePath("layer\\layerDB_Must_Be_Refreshed.xaml")]
 	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class layerDB_Must_Be_Refreshed : MideLor.helper.LayerPage
 	{

@@ -53,7 +53,7 @@ namespace MideLor.layer
                 CoreLog.debug("layerDB_Must_Be_Repaired CoreDB_PropertyChanged " + e.PropertyName);
 
                 // Any other property change is only logged.
-                if (e.PropertyName == nameof(CoreDB.CoreDB_Propertyholder.DB_Repaired))
+                if (e.PropertyName == nameof(CoreDB.CoreDB_Property.DB_Repaired))
                 {
                     // close Layer
                     CoreViewmodel.CoreLayerNavigation_Instance.Close(this);

@@ -7,7 +7,7 @@ using MideLor.helper;
 
 
 using SQLite;
-using static MideLor.helper.CoreClock;
+using static MideLor.CoreClock;
 using MideLor.config;
 
 namespace MideLor.layer

@@ -3,10 +3,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MideLor.render;
-using MideLor.viewer;
 using MideLor.helper;
 using MideLor.debug;
-using MideLor.core.airtable;
 using System.Runtime.ExceptionServices;
 
 namespace MideLor.layer

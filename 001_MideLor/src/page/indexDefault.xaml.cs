@@ -1,8 +1,6 @@
 using MideLor.config;
 using MideLor.debug;
 using MideLor.render;
-using MideLor.response;
-using MideLor.view;
 using Xamarin.Forms;
 
 namespace MideLor.page

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using MideLor.helper;
-using MideLor.model;
 using MideLor.render;
 using Xamarin.Forms.Xaml;
 namespace MideLor.page

@@ -1,5 +1,4 @@
 using MideLor.config;
-using MideLor.moderncombobox;
 using MideLor.viewmodel;
 using System;
 using System.Collections.Generic;

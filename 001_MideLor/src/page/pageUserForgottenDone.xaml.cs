@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 using MideLor.debug;
 using MideLor.helper;
-using MideLor.helperData;
 
 namespace MideLor.page
 {

@@ -3,10 +3,6 @@ using MideLor.pagemodel;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MideLor.projectHelper;
-using VerifyAccount;
-using MideLor.pagemodel.Mappings;
-using MideLor.state;
 
 namespace MideLor.page
 {

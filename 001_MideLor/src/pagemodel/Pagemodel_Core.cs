@@ -1,4 +1,3 @@
-using MideLor.loader;
 using System.ComponentModel;
 using System;
 using Xamarin.Forms;

@@ -183,7 +183,7 @@ namespace MideLor.pagemodel
                     try
                     {
                         // Save user Picture in Preferences File
-                        CoreRun.Save("Login_Cache_User_Picture_Path_Local", User_Picture_CorePictureHelper.Save_Image_And_Return_Name("user_pic", CoreRun.Get<int>("User_ID"), "user_pic", "User_Pic_"));
+                        CoreRun.Save<string>("Login_Cache_User_Picture_Path_Local", User_Picture_CorePictureHelper.Save_Image_And_Return_Name("user_pic", CoreRun.Get<int>("User_ID"), "user_pic", "User_Pic_"));
 
                         // Build API Call
                         Dictionary<string, string> parameter = new Dictionary<string, string>();

@@ -16,9 +16,6 @@ using static MideLor.CoreRun;
 using EasyCalendar.Control;
 #endif
 
-using static MideLor.Services.CoreInjections;
-using static MideLor.Services.CoreConstants;
-using static MideLor.Services.CoreFunctions;
 using static MideLor.debug.CorePerformance;
 using static MideLor.debug.CoreExceptionHandler;
 using MideLor.ui;

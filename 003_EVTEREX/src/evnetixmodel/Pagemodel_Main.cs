@@ -1,8 +1,6 @@
 #nullable enable
 using MideLor.config;
-using MideLor.CoreRunUtils;
 using MideLor.CoreDB;
-using MideLor.gui;
 using MideLor.debug;
 using MideLor.helper;
 using EVTEREX.ic_class;

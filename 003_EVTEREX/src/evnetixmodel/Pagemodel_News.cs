@@ -1,7 +1,5 @@
-using MideLor.CoreRunUtils;
 using MideLor.config;
 using MideLor.CoreDB;
-using MideLor.gui;
 using MideLor.debug;
 using MideLor.helper;
 using EVTEREX.ic_class;

@@ -1,6 +1,4 @@
 using MideLor;
-using MideLor.dbsupport;
-using MideLor.preferences;
 using MideLor.debug;
 using EVTEREX.ic_db;
 using EVTEREX.ic_appsys;

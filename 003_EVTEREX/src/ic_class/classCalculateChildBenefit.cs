@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using MideLor;
-using MideLor.dbsupport;
-using MideLor.preferences;
 using Xamarin.Forms;
 using EVTEREX.ic_viewmodel;
 using static MideLor.debug.CoreExceptionHandler;

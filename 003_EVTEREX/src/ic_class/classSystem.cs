@@ -7,9 +7,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using MideLor;
 using MideLor.config;
-using MideLor.dbsupport;
 using MideLor.external;
-using MideLor.preferences;
 using EVTEREX.ic_appsys;
 using EVTEREX.ic_db;
 
