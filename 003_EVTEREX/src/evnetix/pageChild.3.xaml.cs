@@ -8,6 +8,9 @@ namespace EVTEREX.evnetix
     {
         private sealed partial class ChildItemTemplate
         {
+            /// <summary>The page whose list shows the card: its resources and OnChildSelected.</summary>
+            internal pageChild root;
+
             /// <summary>
             /// Builds one child card fresh per call; every element binds by path to the item's
             /// BindingContext, so property names here must match the child item type exactly or the
@@ -92,10 +95,12 @@ namespace EVTEREX.evnetix
                 };
                 var zodiacIcon = new MideLor.helper.IconImage();
                 zodiacIcon.SetBinding(MideLor.helper.IconImage.IconProperty, "Child_Birthday_Zodiac_Icon");
-                // The resource is unboxed straight to double, so it must be defined as a double;
-                // an int or string value throws InvalidCastException here.
-                zodiacIcon.HeightRequest = (double)GetResource("IconWidthHeightZodiac");
-                zodiacIcon.WidthRequest = (double)GetResource("IconWidthHeightZodiac");
+                // App.xaml defines the size as OnIdiom<x:Double>, which an unboxing cast to double
+                // cannot read; its implicit conversion gives the value for this device.
+                object zodiacSize = GetResource("IconWidthHeightZodiac");
+                double zodiacSide = zodiacSize is OnIdiom<double> idiomSize ? idiomSize : (double)zodiacSize;
+                zodiacIcon.HeightRequest = zodiacSide;
+                zodiacIcon.WidthRequest = zodiacSide;
                 zodiacIcon.SetValue(MideLor.helper.IconImage.IconColorProperty, Color.FromHex("#F2F2F2"));
                 zodiacIcon.VerticalOptions = LayoutOptions.CenterAndExpand;
                 zodiacLayout.Children.Add(zodiacIcon);

@@ -1,6 +1,5 @@
 using MideLor;
 using MideLor.debug;
-using MideLor.ui;
 using EVTEREX.ic_layer;
 using EVTEREX.evnetixmodel;
 using EVTEREX.ic_viewmodel;
@@ -22,6 +21,9 @@ namespace EVTEREX.evnetix
 				CoreLog.debug("pageChild start", false);
 
                 NavigationPage.SetHasBackButton(this, true);
+
+				// Each child card is built by ChildItemTemplate; its taps come back to OnChildSelected.
+				BindableLayout.SetItemTemplate(Child_List_Layout, new DataTemplate(() => new ChildItemTemplate { root = this }.LoadDataTemplate()));
 
 				// Focus on this entry never allows typing; it only opens the supplement date
 				// picker layer.

@@ -18,7 +18,6 @@ using EasyCalendar.Control;
 
 using static MideLor.debug.CorePerformance;
 using static MideLor.debug.CoreExceptionHandler;
-using MideLor.ui;
 
 namespace EVTEREX.evnetix
 {

@@ -22,7 +22,7 @@ namespace EVTEREX.evnetix
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryException(e: ex, isUnknown: true);
+                CoreExceptionHandler.SentryException(ex, true);
             }
             // Runs even when setup throws, because the exception is caught above.
             CorePerformance.Track(nameof(pageFirst_Start), false);

@@ -1,3 +1,4 @@
+using MideLor;
 using MideLor.debug;
 using MideLor.helper;
 using MideLor.render;
@@ -49,7 +50,7 @@ namespace EVTEREX.evnetix
                 Grid_Layout = Main_Grid;
                 Banner_Layout = AdBannerLayout;
 
-                if (CoreRun.Get("Ads_Allowed_Show", null, false))
+                if (CoreRun.Get<bool>("Ads_Allowed_Show", null, false))
                 {
                     Task.Run(async () =>
                     {

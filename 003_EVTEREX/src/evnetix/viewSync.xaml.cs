@@ -1,6 +1,4 @@
-using MideLor.db.helper;
 using MideLor.helper;
-using MideLor.parser;
 using MideLor.render;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,6 +1,7 @@
 #nullable enable
+using MideLor;
 using MideLor.config;
-using MideLor.CoreDB;
+using static MideLor.CoreDB;
 using MideLor.debug;
 using MideLor.helper;
 using EVTEREX.ic_class;
@@ -18,7 +19,7 @@ using Forms9Patch;
 using EVTEREX.ic_helper;
 using EVTEREX.ic_viewmodel;
 using EVTEREX.ic_tabmodel;
-using MideLor.CoreViewmodel;
+using static MideLor.CoreViewmodel;
 using static EVTEREX.evnetixmodel.Pagemodel_Holder;
 
 namespace EVTEREX.evnetixmodel
@@ -249,7 +250,7 @@ namespace EVTEREX.evnetixmodel
 
                     CoreLog.debug("Pagemodel_Main Change_List Child_List_OC Count");
 
-                    if (!TabType_In.Equals(TabType.None))
+                    if (!TabType_In.Equals(TabType.Calendar_None))
                         Calendar_List_Selected = TabType_In;
 
                     CoreLog.debug("Pagemodel_Main Change_List Child_List_OC Count2");

@@ -1,5 +1,6 @@
+using MideLor;
 using MideLor.config;
-using MideLor.CoreDB;
+using static MideLor.CoreDB;
 using MideLor.debug;
 using MideLor.helper;
 using EVTEREX.ic_class;

@@ -1,6 +1,7 @@
 #nullable enable
+using MideLor;
 using MideLor.config;
-using MideLor.CoreDB;
+using static MideLor.CoreDB;
 using MideLor.debug;
 using MideLor.helper;
 using EVTEREX.ic_class;

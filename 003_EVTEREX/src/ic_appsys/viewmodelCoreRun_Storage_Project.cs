@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 
-using EVTEREX.ic_app;
 using EVTEREX.ic_helper;
 using EVTEREX.ic_viewmodel;
 

@@ -59,7 +59,7 @@ namespace EVTEREX.ic_class
                 // Builds the same "yyyy-MM" form the bonus keys must have, e.g. Year 2024, Month 3
                 // gives "2024-03".
                 string YearMonth = Year + "-" + Month.ToString("00");
-                debug.CoreLog.debug("classCalculateChildBenefit Month_Bonus_Dictionary search " + YearMonth);
+                MideLor.debug.CoreLog.debug("classCalculateChildBenefit Month_Bonus_Dictionary search " + YearMonth);
                 if (Month_Bonus_Dictionary.ContainsKey(YearMonth))
                 {
                     // The monthly bonus is added on top of every birth-order rate and also counted
@@ -71,7 +71,7 @@ namespace EVTEREX.ic_class
                 }
 
 
-                debug.CoreLog.debug("classCalculateChildBenefit Child_List_OC count " + Child_List.Count);
+                MideLor.debug.CoreLog.debug("classCalculateChildBenefit Child_List_OC count " + Child_List.Count);
 
                 int childBenefitCounter = 0;
 
@@ -79,10 +79,10 @@ namespace EVTEREX.ic_class
                 {
 
                     var Child_List_OC_2 = Child_List;
-                    debug.CoreLog.debug("classCalculateChildBenefit to_sort count " + Child_List_OC_2.Count);
+                    MideLor.debug.CoreLog.debug("classCalculateChildBenefit to_sort count " + Child_List_OC_2.Count);
                     foreach (var childRow in Child_List_OC_2)
                     {
-                        debug.CoreLog.debug("classCalculateChildBenefit to_sort run " + childRow.Child_Birth_Date);
+                        MideLor.debug.CoreLog.debug("classCalculateChildBenefit to_sort run " + childRow.Child_Birth_Date);
                     }
 
                     // Birth order decides the rate, so children are numbered oldest first; the
@@ -92,14 +92,14 @@ namespace EVTEREX.ic_class
 
                     foreach (viewmodelChild_List_Row childTmp in Child_List)
                     {
-                        debug.CoreLog.debug("classCalculateChildBenefit Child_List_OC run " + childTmp.Child_Birth_Date);
+                        MideLor.debug.CoreLog.debug("classCalculateChildBenefit Child_List_OC run " + childTmp.Child_Birth_Date);
                     }
 
                     for (int i = 0; i < Child_List.Count; i++)
                     {
                         viewmodelChild_List_Row Child_List_OC_Row = Child_List[i];
 
-                        debug.CoreLog.debug("classCalculateChildBenefit Child " + i + " age is " + Child_List_OC_Row.Child_Age);
+                        MideLor.debug.CoreLog.debug("classCalculateChildBenefit Child " + i + " age is " + Child_List_OC_Row.Child_Age);
                         // Children born on or after the next payout are skipped and get no number
                         // or amount.
                         if (Child_List_OC_Row.Child_Birth_Date < Next_Pay_Timestamp)
@@ -113,7 +113,7 @@ namespace EVTEREX.ic_class
                                 childBenefitCounter++;
                             }
 
-                            debug.CoreLog.debug("Child " + i + " Case " + Child_List_OC_Row.Child_Case + " Child_Is_Valid " + Child_List_OC_Row.Child_Is_Valid + " Child_Is_Countable " + Child_List_OC_Row.Child_Is_Countable + " Child_Number " + childBenefitCounter);
+                            MideLor.debug.CoreLog.debug("Child " + i + " Case " + Child_List_OC_Row.Child_Case + " Child_Is_Valid " + Child_List_OC_Row.Child_Is_Valid + " Child_Is_Countable " + Child_List_OC_Row.Child_Is_Countable + " Child_Number " + childBenefitCounter);
                             if (Child_List_OC_Row.Child_Is_Valid)
                             {
 
@@ -162,7 +162,7 @@ namespace EVTEREX.ic_class
             }
             catch (Exception e)
             {
-                debug.CoreExceptionHandler.SentryException(e);
+                MideLor.debug.CoreExceptionHandler.SentryException(e);
             }
 
             return Child_List_With_Benefit;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using MideLor;
 using MideLor.config;
-using MideLor.external;
 using EVTEREX.ic_appsys;
 using EVTEREX.ic_db;
 
@@ -52,7 +51,7 @@ namespace EVTEREX.ic_class
                 }
                 catch (Exception ee)
                 {
-                    debug.CoreExceptionHandler.SentryException(ee);
+                    MideLor.debug.CoreExceptionHandler.SentryException(ee);
                 }
 
             }
@@ -62,9 +61,9 @@ namespace EVTEREX.ic_class
             bool Child_Benefit_End_Number_Has_Error = false;
             try
             {
-                debug.CoreLog.debug("classSystem Child_Benefit_End_Number test string");
+                MideLor.debug.CoreLog.debug("classSystem Child_Benefit_End_Number test string");
                 CoreRun.Get<string>("Child_Benefit_End_Number", null, true);
-                debug.CoreLog.debug("classSystem Child_Benefit_End_Number match string");
+                MideLor.debug.CoreLog.debug("classSystem Child_Benefit_End_Number match string");
             }
             catch
             {
@@ -75,15 +74,15 @@ namespace EVTEREX.ic_class
             {
                 try
                 {
-                    debug.CoreLog.debug("classSystem Child_Benefit_End_Number test int");
+                    MideLor.debug.CoreLog.debug("classSystem Child_Benefit_End_Number test int");
                     int old_value = CoreRun.Get<int>("Child_Benefit_End_Number", null, true);
-                    debug.CoreLog.debug("classSystem Child_Benefit_End_Number match int");
+                    MideLor.debug.CoreLog.debug("classSystem Child_Benefit_End_Number match int");
                     CoreRun.Save<string>("Child_Benefit_End_Number", old_value.ToString());
-                    debug.CoreLog.debug("classSystem Child_Benefit_End_Number saved as string");
+                    MideLor.debug.CoreLog.debug("classSystem Child_Benefit_End_Number saved as string");
                 }
                 catch
                 {
-                    debug.CoreLog.debug("classSystem Child_Benefit_End_Number nothing match, override");
+                    MideLor.debug.CoreLog.debug("classSystem Child_Benefit_End_Number nothing match, override");
                     CoreRun.Save<string>("Child_Benefit_End_Number", "");
                 }
             }
@@ -93,7 +92,7 @@ namespace EVTEREX.ic_class
             // cleared.
             if (CoreRun.Get<string>("Child_Benefit_End_Number").Length > 1 && CoreRun.Get<string>("Child_Benefit_End_Number") != "50")
             {
-                debug.CoreLog.debug("CoreRun delete Child_Benefit_End_Number");
+                MideLor.debug.CoreLog.debug("CoreRun delete Child_Benefit_End_Number");
                 CoreRun.Save<string>("Child_Benefit_End_Number", "");
             }
         }
@@ -103,7 +102,7 @@ namespace EVTEREX.ic_class
         /// </summary>
         public static int SelectPayMonth()
         {
-            debug.CoreLog.debug("classSystem SelectPayMonth start");
+            MideLor.debug.CoreLog.debug("classSystem SelectPayMonth start");
 
             DateTime dtNow = DateTime.Now;
             DateTime dtNow2 = DateTime.Now;
@@ -138,11 +137,11 @@ namespace EVTEREX.ic_class
                 // below starts from there.
                 foreach (table_pay_date_list list_row in Pay_Date_List)
                 {
-                    debug.CoreLog.debug("pageMain read out " + list_row.Pay_Date);
+                    MideLor.debug.CoreLog.debug("pageMain read out " + list_row.Pay_Date);
                     dtNow2 = DateTime.ParseExact(list_row.Pay_Date, "yyyy-MM-dd", System.Globalization.CultureInfo.CurrentCulture);
                 }
 
-                debug.CoreLog.debug("classSystem SelectPayMonth " + dtNow2.ToString("yyyy-MM-dd") + " " + dtNow.ToString("yyyy-MM-dd"));
+                MideLor.debug.CoreLog.debug("classSystem SelectPayMonth " + dtNow2.ToString("yyyy-MM-dd") + " " + dtNow.ToString("yyyy-MM-dd"));
 
                 // Example: a payout on Monday the 10th plus 5 days is Saturday the 15th, which
                 // moves to Monday the 17th.
@@ -163,15 +162,15 @@ namespace EVTEREX.ic_class
                 if (dtNow2 < dtNow)
                 {
 
-                    debug.CoreLog.debug("classSystem SelectPayMonth add month " + dtNow2.ToString("yyyy-MM-dd") + " " + dtNow.ToString("yyyy-MM-dd"));
+                    MideLor.debug.CoreLog.debug("classSystem SelectPayMonth add month " + dtNow2.ToString("yyyy-MM-dd") + " " + dtNow.ToString("yyyy-MM-dd"));
                     dtNow2 = dtNow2.AddMonths(1);
                 }
 
-                debug.CoreLog.debug("classSystem SelectPayMonth " + dtNow2.ToString("yyyy-MM-dd") + " " + dtNow.ToString("yyyy-MM-dd"));
+                MideLor.debug.CoreLog.debug("classSystem SelectPayMonth " + dtNow2.ToString("yyyy-MM-dd") + " " + dtNow.ToString("yyyy-MM-dd"));
             }
             catch (Exception e)
             {
-                debug.CoreExceptionHandler.SentryException(e);
+                MideLor.debug.CoreExceptionHandler.SentryException(e);
             }
 
             // On any exception, the current month is returned since dtNow2 keeps its last value.
@@ -180,11 +179,11 @@ namespace EVTEREX.ic_class
 
         public static async Task<bool> Check_Config_Online()
         {
-            debug.CoreLog.debug("classSystem Check_Config_Online start");
+            MideLor.debug.CoreLog.debug("classSystem Check_Config_Online start");
             try
             {
                 DateTime LastUpdatedTimestampKG = CoreRun.Get<DateTime>("KG_Config_Last_Update_DateTime");
-                debug.CoreLog.debug("classSystem KG_Config_Last_Update_DateTime is " + LastUpdatedTimestampKG.ToString());
+                MideLor.debug.CoreLog.debug("classSystem KG_Config_Last_Update_DateTime is " + LastUpdatedTimestampKG.ToString());
 
                 // mindestens alle sieben Tage nach einem neuen Termin schauen
                 if (CoreClock.checkDaysDiffs(LastUpdatedTimestampKG, CoreClockFormat.DayLastUpdate, 7)
@@ -233,14 +232,14 @@ namespace EVTEREX.ic_class
             }
             catch (Exception e)
             {
-                debug.CoreExceptionHandler.SentryException(e);
+                MideLor.debug.CoreExceptionHandler.SentryException(e);
             }
             return true;
         }
 
         private static async Task<bool> Child_Benefit_Refresh_Async(int Amount_Version_Online)
         {
-            debug.CoreLog.debug("classSystem Child_Benefit_Refresh_Async start");
+            MideLor.debug.CoreLog.debug("classSystem Child_Benefit_Refresh_Async start");
             try
             {
                 Dictionary<string, string> fields = new Dictionary<string, string>
@@ -283,14 +282,14 @@ namespace EVTEREX.ic_class
             }
             catch (Exception e)
             {
-                debug.CoreExceptionHandler.SentryException(e);
+                MideLor.debug.CoreExceptionHandler.SentryException(e);
             }
             return true;
         }
 
         public static async Task<bool> Calendar_List_Force_Fill_Async()
         {
-            debug.CoreLog.debug("classSystem Calendar_List_Force_Fill start");
+            MideLor.debug.CoreLog.debug("classSystem Calendar_List_Force_Fill start");
             try
             {
                 Dictionary<string, string> fields = new Dictionary<string, string>
@@ -324,14 +323,14 @@ namespace EVTEREX.ic_class
             }
             catch (Exception e)
             {
-                debug.CoreExceptionHandler.SentryException(e);
+                MideLor.debug.CoreExceptionHandler.SentryException(e);
             }
             return true;
         }
 
         private static async Task<bool> Calendar_List_Create_New(int Calendar_Version_Online)
         {
-            debug.CoreLog.debug("classSystem Calendar_List_Create_New start");
+            MideLor.debug.CoreLog.debug("classSystem Calendar_List_Create_New start");
             try
             {
                 // tabelle löschen, da sie die Daten der csv datei enthalten wird
@@ -380,11 +379,11 @@ namespace EVTEREX.ic_class
                         reader.ReadHeader();
                         var Write_Out_DB = reader.GetRecords<table_pay_date_list>().ToList();
 
-                        debug.CoreLog.debugJSON("classSystem Calendar_List_Create_New got some data", Write_Out_DB);
+                        MideLor.debug.CoreLog.debugJSON("classSystem Calendar_List_Create_New got some data", Write_Out_DB);
 
                         CoreDB.InsertAll(Write_Out_DB, true);
 
-                        debug.CoreLog.debug("classSystem Calendar_List_Create_New insert done");
+                        MideLor.debug.CoreLog.debug("classSystem Calendar_List_Create_New insert done");
                     }
 
 
@@ -414,7 +413,7 @@ namespace EVTEREX.ic_class
             }
             catch (Exception e)
             {
-                debug.CoreExceptionHandler.SentryException(e);
+                MideLor.debug.CoreExceptionHandler.SentryException(e);
             }
             return true;
         }

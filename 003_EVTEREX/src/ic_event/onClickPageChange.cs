@@ -17,7 +17,7 @@ namespace EVTEREX.ic_event
 
         private void NotifyPropertyChanged(string pageName)
         {
-            debug.CoreLog.debug("onClickPageChange click on " + pageName);
+            MideLor.debug.CoreLog.debug("onClickPageChange click on " + pageName);
             CoreMenu.Navigate_To(pageName);
         }
 

@@ -10,7 +10,6 @@ using MideLor.manager;
 using EVTEREX.ic_appsys;
 using EVTEREX.ic_class;
 using EVTEREX.ic_db;
-using EVTEREX.ic_interface;
 using EVTEREX.evnetixmodel;
 using EVTEREX.ic_viewmodel;
 using SQLite;

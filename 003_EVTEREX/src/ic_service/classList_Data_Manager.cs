@@ -6,7 +6,6 @@ using MideLor.helper;
 using MideLor.interfaces;
 using MideLor.manager;
 using EVTEREX.ic_db;
-using EVTEREX.ic_interface;
 using SQLite;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -83,8 +83,8 @@ namespace EVTEREX.ic_tabmodel
                 Dictionary<string, Object> Child_Benefit_Calculated = classCalculateChildBenefit.Child_List_Enrich(new ObservableCollection<viewmodelChild_List_Row>(Pagemodel_Holder.Pagemodel_Global_Instance.Child_List_OC), Calendar_Date.Year, Calendar_Date.Month, Calendar_Detail_Child_Pay_Date);
                 // Results are cached per month under keys like "Child_Benefit_2024-03_Sum" and
                 // read back straight away for display.
-                CoreRun.Save<string>(key: "Child_Benefit_" + Calendar_Date_Short + "_Sum", value: Child_Benefit_Calculated["Child_Benefit_Sum"].ToString());
-                CoreRun.Save<string>(key: "Child_Benefit_" + Calendar_Date_Short + "_Bonus_Sum", value: Child_Benefit_Calculated["Child_Benefit_Bonus_Sum"].ToString());
+                CoreRun.Save<string>("Child_Benefit_" + Calendar_Date_Short + "_Sum", Child_Benefit_Calculated["Child_Benefit_Sum"].ToString());
+                CoreRun.Save<string>("Child_Benefit_" + Calendar_Date_Short + "_Bonus_Sum", Child_Benefit_Calculated["Child_Benefit_Bonus_Sum"].ToString());
   
                 Child_Pay_Amount_Text = CoreRun.Get<string>("Child_Benefit_" + Calendar_Date_Short + "_Sum", (object)null, false) + " " + Translator.Instance["Cent"];
 

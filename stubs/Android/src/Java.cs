@@ -22,22 +22,15 @@ namespace Java.Lang
         }
 
         /// <summary>Wraps a plain value the way the binding wraps java.lang.String / Integer / … .</summary>
-        public static Object From_Value(object value)
+        internal static Object From_Value(object value)
         {
             return value == null ? null : value as Object ?? new Boxed_Value(value);
-        }
-
-        /// <summary>The plain value behind a wrapped Java object (the object itself when not wrapped).</summary>
-        public virtual object To_Value()
-        {
-            return this;
         }
 
         sealed class Boxed_Value : Object
         {
             readonly object value;
             public Boxed_Value(object value) { this.value = value; }
-            public override object To_Value() => value;
             public override string ToString() => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             public override bool Equals(object obj) => obj is Boxed_Value b ? Equals(value, b.value) : Equals(value, obj);
             public override int GetHashCode() => value.GetHashCode();
@@ -47,8 +40,7 @@ namespace Java.Lang
     /// <summary>java.lang.Class: the runtime class of a bound type.</summary>
     public sealed class Class : Object
     {
-        public Type Type { get; }
-        public string Name => Type.FullName;
+        internal Type Type { get; }
 
         Class(Type type) { Type = type; }
 
@@ -58,11 +50,17 @@ namespace Java.Lang
             return new Class(type);
         }
 
-        public override string ToString() => "class " + Name;
+        public override string ToString() => "class " + Type.FullName;
+    }
+
+    /// <summary>java.lang.RuntimeException.</summary>
+    public class RuntimeException : System.Exception
+    {
+        public RuntimeException(string message) : base(message) { }
     }
 
     /// <summary>java.lang.IllegalStateException, thrown by an API called in the wrong state.</summary>
-    public class IllegalStateException : System.Exception
+    public class IllegalStateException : RuntimeException
     {
         public IllegalStateException(string message) : base(message) { }
     }
@@ -82,18 +80,7 @@ namespace Java.IO
             path = pathname ?? throw new ArgumentNullException(nameof(pathname));
         }
 
-        public File(File parent, string child) : this(System.IO.Path.Combine(parent.path, child)) { }
-
-        public string Path => path;
         public string AbsolutePath => System.IO.Path.IsPathRooted(path) || path.Contains("://") ? path : System.IO.Path.GetFullPath(path);
-        public string Name => System.IO.Path.GetFileName(path);
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Mkdirs()
-        {
-            if (Exists()) return false;
-            System.IO.Directory.CreateDirectory(AbsolutePath);
-            return true;
-        }
 
         public override string ToString() => path;
     }
@@ -108,7 +95,6 @@ namespace Java.Util
         UUID(Guid guid) { this.guid = guid; }
 
         public static UUID RandomUUID() => new UUID(Guid.NewGuid());
-        public static UUID FromString(string name) => new UUID(Guid.Parse(name));
 
         public override string ToString() => guid.ToString("D");
         public override bool Equals(object obj) => obj is UUID u && u.guid == guid;
@@ -137,6 +123,5 @@ namespace Java.Util.Logging
         }
 
         public void Info(string msg) => Console.WriteLine("[" + Name + "] " + msg);
-        public void Warning(string msg) => Console.WriteLine("[" + Name + "] WARNING " + msg);
     }
 }
