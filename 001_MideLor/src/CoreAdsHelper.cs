@@ -47,7 +47,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
 
@@ -65,7 +65,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
 
@@ -94,7 +94,7 @@ namespace MideLor
                 }
                 catch (Exception ex)
                 {
-                    CoreExceptionHandler.SentryMideLorException(ex);
+                    CoreExceptionHandler.SentryException(ex);
                 }
             }
 

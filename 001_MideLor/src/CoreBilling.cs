@@ -96,7 +96,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
             finally
             {
@@ -146,7 +146,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
             finally
             {
@@ -185,7 +185,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
 
@@ -204,7 +204,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
     }

@@ -119,8 +119,8 @@ namespace MideLor
             Dictionary<string, string> assemblies = new Dictionary<string, string>();
             foreach (KeyValuePair<string, string> item in GetAllAssembly())
             {
-                // EndsWith matches only names ending in WELSATRA, for example "MideLor".
-                if (item.Key.EndsWith("WELSATRA")) assemblies.Add(item.Key, item.Value);
+                // The framework's own assemblies: the WELSATRA family and MideLor itself.
+                if (item.Key.StartsWith("WELSATRA") || item.Key.StartsWith("MideLor")) assemblies.Add(item.Key, item.Value);
             }
             return assemblies;
         }

@@ -50,7 +50,7 @@ namespace MideLor.ZXPlatform.Droid
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
     }

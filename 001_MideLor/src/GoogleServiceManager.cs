@@ -22,7 +22,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
                 return false;
             }
         }

@@ -39,7 +39,7 @@ namespace MideLor
                 }
                 catch (Exception ex)
                 {
-                    CoreExceptionHandler.SentryMideLorException(ex);
+                    CoreExceptionHandler.SentryException(ex);
                     CropperEvents.Instance.SetFailure(ex);
                 }
             });

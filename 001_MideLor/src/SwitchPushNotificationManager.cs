@@ -71,7 +71,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
 
@@ -173,7 +173,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
 

@@ -144,8 +144,6 @@ namespace MideLor.debug
                     o.Dsn = CoreDsn;
                     // When configuring for the first time, to see what the SDK is doing:
                     o.Debug = true;
-                    // Throws KeyNotFoundException inside the task if the assembly list has no
-                    // "MideLor" entry.
                     o.Release = Assembly_List["MideLor"];
                     o.Environment = Environment;
                 }))

@@ -23,7 +23,7 @@ namespace MideLor.debug
 
             catch (Exception ex)
             {
-                MideLor.CoreExceptionHandler.SentryMideLorException(ex);
+                MideLor.debug.CoreExceptionHandler.SentryMideLorException(ex);
             }
         }
 
@@ -117,7 +117,7 @@ namespace MideLor.debug
             {
                 // Failures are reported to Sentry instead of rethrown, so a bad ad request does
                 // not crash the debug page.
-                MideLor.CoreExceptionHandler.SentryMideLorException(ex);
+                MideLor.debug.CoreExceptionHandler.SentryMideLorException(ex);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace MideLor.layer
             }
             catch (Exception ex)
             {
-                CoreExceptionHandler.SentryMideLorException(ex);
+                CoreExceptionHandler.SentryException(ex);
             }
         }
 
