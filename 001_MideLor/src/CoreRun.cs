@@ -967,14 +967,8 @@ namespace MideLor
             CorePerformance.Track("MideLor.CoreRun Wipe_Cache_Factory_Setting");
             try
             {
-                // Fill Data which are exists in App_Cache_Default
-                if (!CorePreferences.ContainsKey("Cache_Version"))
-                {
-                    // The version check key is rewritten only if missing, so an outdated but
-                    // present Cache_Version stays below Cache_Version_Now and the cache fails
-                    // validation again on the next start.
-                    CoreRun.Save<Int32>("Cache_Version", CoreConfig.Cache_Version_Now);
-                }
+                // The cache is valid again from now on.
+                CoreRun.Save<Int32>("Cache_Version", CoreConfig.Cache_Version_Now);
 
                 // Fill Data which are exists in App_Cache_Default
                 if (!CorePreferences.ContainsKey("App_Version_Now"))

@@ -39,9 +39,9 @@ namespace EVTEREX.evnetix
                 // "menu_noads" starts the no-ads purchase (CoreBilling.Purchase_No_Ads) and opens
                 // no page.
                 Remove_Ads_Button.Command = new Command(() => CoreMenu.Navigate_To("menu_noads"));
+                this_Settings_Remove_Ads_Button = Remove_Ads_Button;
                 // Shown under the same rule as the menu's remove-ads entry.
                 Remove_Ads_Button.IsVisible = !CrossCoreAds.HideToolbarAndMenu();
-                this_Settings_Remove_Ads_Button = Remove_Ads_Button;
             }
             catch (Exception ex)
             {
