@@ -10,6 +10,8 @@ using System;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MideLor.AdsBanner), typeof(MideLor.AdsBannerRenderer))]
+
 namespace MideLor
 {
     /// <summary>

@@ -9,6 +9,8 @@ using Xamarin.Forms.Platform.Android;
 
 using IconView = MideLor.helper.IconImage;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MideLor.helper.IconImage), typeof(MideLor.IconImageRenderer))]
+
 namespace MideLor
 {
 
