@@ -88,7 +88,7 @@ namespace EVTEREX.ic_appsys
 
 
                 // API-URL
-                CoreConfig.API_URL = @"https://api.app-project.example/1.0/";
+                CoreConfig.API_URL = Environment.GetEnvironmentVariable("EVTEREX_API_URL") ?? @"https://api.app-project.example/1.0/";
 
                 // API-HASH
                 CoreConfig.API_URL_Hash = @"YOUR_API_HASH";
