@@ -51,8 +51,8 @@ public partial class layerLanguage_Change : helper.LayerPage
 
             CoreViewmodel.CoreLayerNavigation_Instance.Close(this);
 
-            // The stored choice is Cache_Value, the name shown in the row, not the key.
-            CoreViewmodel.CoreRun_Storage_Instance.App_Cache_Data_Language_Selected = _Cache.Cache_Value;
+            // The stored choice is Cache_Key, the language code of the row.
+            CoreViewmodel.CoreRun_Storage_Instance.App_Cache_Data_Language_Selected = _Cache.Cache_Key;
         }
         catch (Exception _Exception)
         {

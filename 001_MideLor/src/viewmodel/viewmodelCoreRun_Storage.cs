@@ -228,18 +228,17 @@ namespace MideLor.viewmodel
         #region Language
 
         /// <summary>
-        /// Language code of the app, e.g. "de". Set with a code or with the name of a language in
-        /// CoreConfig.Language_Possible; the app then switches to it and rebuilds its pages.
+        /// Language code of the app, e.g. "de", one of the keys of CoreConfig.Language_Possible;
+        /// the app then switches to it and rebuilds its pages.
         /// </summary>
         public string App_Cache_Data_Language_Selected
         {
             get { return CoreRun.Get<string>("Language_Selected"); }
             set
             {
-                string Language_Code = Get_Language_Code(value);
-                if (Language_Code != "")
+                if (!string.IsNullOrWhiteSpace(value) && CoreConfig.Language_Possible.ContainsKey(value))
                 {
-                    Language_Change(Language_Code);
+                    Language_Change(value);
                 }
             }
         }
@@ -258,22 +257,6 @@ namespace MideLor.viewmodel
                 }
                 return Language_Code;
             }
-        }
-
-        private static string Get_Language_Code(string Language_In)
-        {
-            if (string.IsNullOrWhiteSpace(Language_In))
-            {
-                return "";
-            }
-            foreach (KeyValuePair<string, string> Language in CoreConfig.Language_Possible)
-            {
-                if (Language.Key == Language_In || Language.Value == Language_In)
-                {
-                    return Language.Key;
-                }
-            }
-            return "";
         }
 
         private async void Language_Change(string Language_Code)

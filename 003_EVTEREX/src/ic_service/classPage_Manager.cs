@@ -36,6 +36,7 @@ namespace EVTEREX.ic_service
                 {
                     case "menu_home":
                         Pagemodel_Holder.Pagemodel_Main_Instance.Change_List(TabType.Calendar_Month_Detail);
+                        CoreViewmodel.CoreNavigation_Instance.Open_Page(pageMain.thisMain, false);
                         break;
                     case "menu_news":
                         // Menu_Page_List.Add is keyed by the navigation name; if it is a
@@ -51,9 +52,11 @@ namespace EVTEREX.ic_service
                         break;
                     case "menu_calendar":
                         Pagemodel_Holder.Pagemodel_Main_Instance.Change_List(TabType.Calendar_Month_List);
+                        CoreViewmodel.CoreNavigation_Instance.Open_Page(pageMain.thisMain, false);
                         break;
                     case "menu_year_calendar":
                         Pagemodel_Holder.Pagemodel_Main_Instance.Change_List(TabType.Calendar_Year_List);
+                        CoreViewmodel.CoreNavigation_Instance.Open_Page(pageMain.thisMain, false);
                         break;
                     case "menu_screen_calendar":
                         Pagemodel_Holder.Pagemodel_Main_Instance.Change_List(TabType.Calendar_None);
