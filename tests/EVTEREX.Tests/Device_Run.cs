@@ -31,9 +31,14 @@ namespace EVTEREX.Tests
             return Path.Combine(Repo_Root, "stubs", project, "bin", config, "net10.0", project + ".dll");
         }
 
+        /// <summary>
+        /// A fresh install, less the diagnostic-data question that a first start shows at random.
+        /// </summary>
         public static string New_Data_Dir()
         {
-            return Directory.CreateDirectory(Path.Combine(Test_Environment.Data_Dir, "device-" + Guid.NewGuid().ToString("N"))).FullName;
+            string data = Directory.CreateDirectory(Path.Combine(Test_Environment.Data_Dir, "device-" + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(data, "Preferences.json"), "{\"Send_Diagnostic_Data_Layer_Hide_Forever\":{\"Type\":\"Boolean\",\"Value\":true}}");
+            return data;
         }
 
         /// <summary>
@@ -46,6 +51,7 @@ namespace EVTEREX.Tests
             if (data_Dir == null) { info.ArgumentList.Add("--example"); info.ArgumentList.Add("calendar"); }
             info.Environment["EVTEREX_DATA_DIR"] = data_Dir ?? New_Data_Dir();
             info.Environment["EVTEREX_API_URL"] = api_Url ?? "http://127.0.0.1:9/1.0/";
+            info.Environment["EVTEREX_SENTRY_DSN"] = "http://public@127.0.0.1:9/1";
             using var process = Process.Start(info);
             var error = process.StandardError.ReadToEndAsync();
             foreach (var line in commands.Append("quit")) process.StandardInput.WriteLine(line);

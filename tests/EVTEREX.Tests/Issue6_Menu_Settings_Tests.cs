@@ -14,13 +14,6 @@ namespace EVTEREX.Tests
         /// A fresh data folder in which the one-off diagnostic-data layer (shown at random at the
         /// first start) was already answered, so the commands meet the same screens every run.
         /// </summary>
-        private static string New_Data_Dir()
-        {
-            string data = Device_Run.New_Data_Dir();
-            File.WriteAllText(Path.Combine(data, "Preferences.json"), "{\"Send_Diagnostic_Data_Layer_Hide_Forever\":{\"Type\":\"Boolean\",\"Value\":true}}");
-            return data;
-        }
-
         private static string Session(string data, params string[] commands)
         {
             using Process server = Device_Run.Start_Server(out string api_Url);
@@ -31,7 +24,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void Menu_Items_Open_Their_Pages_And_Calendar_Items_Return_To_The_Main_Screen()
         {
-            string output = Session(New_Data_Dir(), "type 2 5",
+            string output = Session(Device_Run.New_Data_Dir(), "type 2 5",
                 "menu", "tap 3", "menu", "tap 6",
                 "menu", "tap 4", "menu", "tap 7",
                 "menu", "tap 5", "menu", "tap 2",
@@ -56,7 +49,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void General_Settings_Are_Stored_And_Read_Back_After_A_Restart()
         {
-            string data = New_Data_Dir();
+            string data = Device_Run.New_Data_Dir();
             string output = Session(data, "type 2 5", "menu", "tap 11", "tap 1", "tap 1", "type 3 deu", "tap 4",
                 "menu", "tap 11", "tap 1", "pick 2 3", "toggle 3", "toggle 4", "toggle 5", "back", "back");
             string[] screens = output.Split("\n> ");
@@ -80,7 +73,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void Documents_Contact_And_About_Pages_Hand_On_Their_Links()
         {
-            string output = Session(New_Data_Dir(), "type 2 5", "menu", "tap 4", "tap 1", "tap 2", "tap 3", "tap 4",
+            string output = Session(Device_Run.New_Data_Dir(), "type 2 5", "menu", "tap 4", "tap 1", "tap 2", "tap 3", "tap 4",
                 "menu", "tap 17", "tap 1", "tap 2", "tap 3",
                 "menu", "tap 11", "tap 4", "tap 2", "back", "tap 3");
             string[] screens = output.Split("\n> ");
@@ -99,7 +92,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void App_Recommendations_Share_Rating_And_Web_Links_Leave_The_App()
         {
-            string data = New_Data_Dir();
+            string data = Device_Run.New_Data_Dir();
             string output = Session(data, "type 2 5", "menu", "tap 10", "menu", "tap 13", "menu", "tap 14", "menu", "tap 15",
                 "menu", "tap 16", "menu", "tap 18", "menu", "tap 9", "tap 1");
             string[] screens = output.Split("\n> ");
@@ -118,7 +111,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void Without_Server_The_Recommendations_Page_Opens_Empty()
         {
-            string output = Device_Run.Session(New_Data_Dir(), null, "type 2 5", "menu", "tap 9", "back");
+            string output = Device_Run.Session(Device_Run.New_Data_Dir(), null, "type 2 5", "menu", "tap 9", "back");
             string[] screens = output.Split("\n> ");
             Assert.Contains("(pageApp_Recommendations)", screens[3]);
             Assert.DoesNotContain("[1]", screens[3]);
