@@ -160,6 +160,12 @@ public static partial class Server
         return Client.CID;
     }
 
+    static readonly Dictionary<string, string[]> Ad_Fields = new()
+    {
+        ["Banner"] = new[] { "Hash", "Type", "Image_Url", "Full_BackgroundColor", "Full_BorderColor", "Text", "TextColor", "ButtonColor", "Button_Text", "Button_TextColor", "WebView_Html", "Click_Url" },
+        ["Textlink"] = new[] { "Hash", "Text", "Click_Url" },
+    };
+
     /// <summary>
     /// The ad request (banner, interstitial and text link alike): the placement (ID) names the kind of ad; the ads
     /// of that kind take turns, or Debug_Ads_ID_6 asks for one. Replies Status, Ad and, with TRA=1, the CID.
@@ -197,6 +203,11 @@ public static partial class Server
         if (Kind != "Interstitial")
         {
             Ad_Json["Last_DateTime"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        }
+        // Every field of the ad is answered, empty when the ad type does not use it (the app drops a cached banner holding a null).
+        foreach (string Field in Ad_Fields.GetValueOrDefault(Kind, Array.Empty<string>()))
+        {
+            if (Ad_Json[Field] == null) { Ad_Json[Field] = ""; }
         }
         Reply["Ad"] = Ad_Json;
         return Reply;

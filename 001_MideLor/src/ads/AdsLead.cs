@@ -30,7 +30,7 @@ namespace MideLor.ads {
                     { "App_ID", App_ID.ToString() },
                 };
                 Dictionary<string, Object>
-                    ResponseAsJSONObject = CoreAPP_API.PostJSONObjectToURL_Pure("https://ads.example/track.lead.php", Parameter);
+                    ResponseAsJSONObject = CoreAPP_API.PostJSONObjectToURL_Pure(Environment.GetEnvironmentVariable("EVTEREX_LEAD_URL") ?? "https://ads.example/track.lead.php", Parameter);
 
                 // Only a Status of "1" counts as success; any other reply is ignored.
                 if (ResponseAsJSONObject.ContainsKey("Status") && ResponseAsJSONObject["Status"].ToString() == "1") {

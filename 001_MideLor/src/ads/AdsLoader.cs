@@ -107,7 +107,7 @@ namespace MideLor.ads
 
                         // The request runs synchronously, so the calling thread waits for the
                         // server's answer.
-                        Dictionary<String, Object> ResultValues = CoreAPP_API.PostJSONObjectToURL_Pure("https://ads.adserver.example/", Header);
+                        Dictionary<String, Object> ResultValues = CoreAPP_API.PostJSONObjectToURL_Pure(Environment.GetEnvironmentVariable("EVTEREX_ADS_URL") ?? "https://ads.adserver.example/", Header);
 
 
                         // The server may assign a client ID. It is saved so later requests send it
@@ -162,14 +162,14 @@ namespace MideLor.ads
                         }
                     }
 
-                    // Clears the busy flag so the next call sends a new request. It is only
-                    // reached when no exception was thrown.
+                    // Clears the busy flag so the next call sends a new request.
                     Load_Interstitial_Request_Running = false;
                 }
             }
             catch (Exception e)
             {
                 // Exceptions are only logged, and no listener hears about this attempt.
+                Load_Interstitial_Request_Running = false;
                 CoreExceptionHandler.SentryMideLorException(e);
             }
         }
@@ -257,7 +257,7 @@ namespace MideLor.ads
 
 
                         // This call blocks until the server answers or the call fails.
-                        Dictionary<String, Object> ResultValues = CoreAPP_API.PostJSONObjectToURL_Pure("https://ads.adserver.example/", Header);
+                        Dictionary<String, Object> ResultValues = CoreAPP_API.PostJSONObjectToURL_Pure(Environment.GetEnvironmentVariable("EVTEREX_ADS_URL") ?? "https://ads.adserver.example/", Header);
 
 
                         // The stored client ID is replaced by whatever the server sends. A
@@ -318,13 +318,14 @@ namespace MideLor.ads
                         }
                     }
 
-                    // Reached only without an exception, and only for a non-empty placement.
+                    // Reached only for a non-empty placement.
                     Load_Banner_Request_Running = false;
                 }
             }
             catch (Exception e)
             {
                 // Logged only. Listeners are not told of the failure.
+                Load_Banner_Request_Running = false;
                 CoreExceptionHandler.SentryMideLorException(e);
             }
         }
@@ -411,7 +412,7 @@ namespace MideLor.ads
 
 
                         // Synchronous call. The caller waits for the answer.
-                        Dictionary<String, Object> ResultValues = CoreAPP_API.PostJSONObjectToURL_Pure("https://ads.adserver.example/", Header);
+                        Dictionary<String, Object> ResultValues = CoreAPP_API.PostJSONObjectToURL_Pure(Environment.GetEnvironmentVariable("EVTEREX_ADS_URL") ?? "https://ads.adserver.example/", Header);
 
 
                         // A server-assigned client ID is saved for later requests.
@@ -466,12 +467,12 @@ namespace MideLor.ads
                             }
                         }
                     }
-                    // Cleared only when no exception occurred.
                     Load_Textlink_Request_Running = false;
                 }
             }
             catch (Exception e)
             {
+                Load_Textlink_Request_Running = false;
                 CoreExceptionHandler.SentryMideLorException(e);
             }
         }

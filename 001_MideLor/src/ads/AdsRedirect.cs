@@ -46,7 +46,7 @@ namespace MideLor.ads
                         // "V3/P1/Android/de-DE/abc". SubCode is appended as is, without URL
                         // encoding. OpenAsync is not awaited, so a failure inside the returned
                         // task does not reach this catch.
-                        Xamarin.Essentials.Launcher.OpenAsync("https://ads.adserver.example/textlink.click.php?Do=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("V3/" + Ads_ID + "/" + OS + "/" + System.Globalization.CultureInfo.CurrentCulture.TextInfo.CultureName + "/" + Ads_Hash)) + "&SubCode=" + SubCode);
+                        Xamarin.Essentials.Launcher.OpenAsync((Environment.GetEnvironmentVariable("EVTEREX_ADS_URL") ?? "https://ads.adserver.example/") + "textlink.click.php?Do=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("V3/" + Ads_ID + "/" + OS + "/" + System.Globalization.CultureInfo.CurrentCulture.TextInfo.CultureName + "/" + Ads_Hash)) + "&SubCode=" + SubCode);
                     }
                     catch (Exception e)
                     {

@@ -469,14 +469,16 @@ namespace MideLor.ads
 
         /// <summary>
         /// Rejects any URL that does not start with "https", ignoring case and surrounding
-        /// whitespace, by throwing before a request is made. A null URL throws
+        /// whitespace, by throwing before a request is made; only the ad server set in
+        /// EVTEREX_ADS_URL may serve its images over its own scheme. A null URL throws
         /// NullReferenceException on Trim.
         /// </summary>
         public static Task<byte[]> DownloadImage(string imageUrl)
         {
             CoreLog.debug("Adview WorkAd DownloadImage");
             
-            if (!imageUrl.Trim().StartsWith("https", StringComparison.OrdinalIgnoreCase))
+            string Ads_Url = Environment.GetEnvironmentVariable("EVTEREX_ADS_URL");
+            if (!imageUrl.Trim().StartsWith("https", StringComparison.OrdinalIgnoreCase) && !(Ads_Url != null && imageUrl.Trim().StartsWith(new Uri(Ads_Url).GetLeftPart(UriPartial.Authority) + "/", StringComparison.OrdinalIgnoreCase)))
             {
                 throw new Exception("iOS and Android Require Https");
             }

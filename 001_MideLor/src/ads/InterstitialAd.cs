@@ -164,8 +164,8 @@ namespace MideLor.ads
                     Interstitial_Model.Screen_3_Url = null;
                 }
 
-                // "&SubCode=" is appended even when SubCode is empty, unlike the banner tap links.
-                Interstitial_Model.Page_Link = Ad_Interstitial_Object.Page_Link+ "&SubCode=" + SubCode;
+                // The pages append "&SubCode=" when they open the link.
+                Interstitial_Model.Page_Link = Ad_Interstitial_Object.Page_Link;
 
                 if (!string.IsNullOrWhiteSpace(Ad_Interstitial_Object.Footer_BackgroundColor))
                 {
