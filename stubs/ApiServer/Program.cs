@@ -4,6 +4,7 @@
 // Start: dotnet run --project stubs/ApiServer -- --urls http://127.0.0.1:5080 [--data <folder>]
 // (data folder: --data, else env EVTEREX_SERVER_DATA, else stubs/ApiServer/state).
 // Replies are computed from the state file in the data folder and the sample files in stubs/ApiServer/data.
+// A sample file put in the data folder (e.g. pay_dates.csv, config.json) replaces the one in stubs/ApiServer/data.
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -65,7 +66,7 @@ public static partial class Server
         string Project_Dir = Find_Project_Dir();
         Data_Dir = Path.GetFullPath(First_Set(Builder.Configuration["data"], Environment.GetEnvironmentVariable("EVTEREX_SERVER_DATA")) ?? Path.Combine(Project_Dir, "state"));
         State_File = Path.Combine(Data_Dir, "state.json");
-        D = Sample.Load(Path.Combine(Project_Dir, "data"));
+        D = Sample.Load(Path.Combine(Project_Dir, "data"), Data_Dir);
         S = Store.Load(State_File);
         Console.WriteLine("ApiServer: state " + State_File + ", sample data " + Path.Combine(Project_Dir, "data"));
 

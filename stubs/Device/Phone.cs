@@ -609,6 +609,20 @@ namespace Device
                         Set_Focus(element, true);
                         return null;
                     }
+                case Item_Kind.Web_Link:
+                    {
+                        // As the platform's web view does: the app hears of the navigation first and
+                        // may cancel it; else the page is loaded.
+                        WebView web = (WebView)item.Target;
+                        string url = (string)item.Data;
+                        UrlWebViewSource page = new UrlWebViewSource { Url = url };
+                        WebNavigatingEventArgs navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, page, url);
+                        ((IWebViewController)web).SendNavigating(navigating);
+                        if (navigating.Cancel) return null;
+                        ((IElementController)web).SetValueFromRenderer(WebView.SourceProperty, page);
+                        ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, page, url, WebNavigationResult.Success));
+                        return null;
+                    }
                 case Item_Kind.Switch:
                     return Toggle(item);
                 case Item_Kind.Picker:

@@ -59,6 +59,7 @@ namespace Device
         static readonly Regex Html_Hidden = new Regex(@"<(style|script|head)[^>]*>.*?</\1\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
         static readonly Regex Html_Tags = new Regex(@"<[^>]*>", RegexOptions.Compiled);
         static readonly Regex Spaces = new Regex(@"\s+", RegexOptions.Compiled);
+        static readonly Regex Html_Links = new Regex(@"<a\s[^>]*?href\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
 
         readonly Screen_State state;
         readonly bool collect;
@@ -331,6 +332,11 @@ namespace Device
                     return lines;
                 case WebView web:
                     lines.Add(Number(new Shown_Item(Item_Kind.Web, web)) + " Web: " + Web_Text(web));
+                    foreach (Match link in Web_Links(web))
+                    {
+                        string href = WebUtility.HtmlDecode(link.Groups[1].Value);
+                        lines.Add(Number(new Shown_Item(Item_Kind.Web_Link, web) { Data = href }) + " link: " + One_Line(WebUtility.HtmlDecode(Html_Tags.Replace(link.Groups[2].Value, " "))) + " <" + href + ">");
+                    }
                     return lines;
                 case MideLor.helper.IconImage icon_image:
                     return Leaf_Lines(view, tappable, tappable ? "<" + icon_image.Icon + ">" : null);
@@ -350,6 +356,8 @@ namespace Device
                     return Wrap_Tap(view, tappable, () => Render_Grid(grid));
                 case StackLayout stack when stack.Orientation == StackOrientation.Horizontal:
                     return Wrap_Tap(view, tappable, () => Merge_Row(stack.Children.Select(child => Render(child)).ToList()));
+                case Layout<View> rows when BindableLayout.GetItemsSource(rows) != null:
+                    return Wrap_Tap(view, tappable, () => Render_Bindable_Rows(rows));
                 case Layout<View> layout:
                     return Wrap_Tap(view, tappable, () => layout.Children.SelectMany(child => Render(child)).ToList());
             }
@@ -419,6 +427,24 @@ namespace Device
             {
                 string line = string.Join(" | ", Enumerable.Range(0, columns).Select(c => (cells[r, c] ?? "").PadRight(widths[c]))).TrimEnd();
                 if (line.Replace("|", "").Trim().Length > 0) lines.Add(line);
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// The rows a bindable layout made from its item template: a row whose background differs
+        /// from that of most rows (a highlighted row) is marked with its colour.
+        /// </summary>
+        List<string> Render_Bindable_Rows(Layout<View> layout)
+        {
+            List<View> rows = layout.Children.Where(child => child.IsVisible).ToList();
+            Color usual = rows.Count == 0 ? Color.Default : rows.GroupBy(row => row.BackgroundColor).OrderByDescending(group => group.Count()).First().Key;
+            List<string> lines = new List<string>();
+            foreach (View row in rows)
+            {
+                List<string> row_lines = Render(row);
+                if (row_lines.Count > 0 && row.BackgroundColor != usual) row_lines[0] += " [" + Hex(row.BackgroundColor) + "]";
+                lines.AddRange(row_lines);
             }
             return lines;
         }
@@ -742,6 +768,12 @@ namespace Device
             }
             text = Spaces.Replace(text, " ").Trim();
             return text.Length > 300 ? text.Substring(0, 300) + "…" : text;
+        }
+
+        /// <summary>The links (a href) of the page a web view shows from HTML: each can be tapped.</summary>
+        static IEnumerable<Match> Web_Links(WebView web)
+        {
+            return web.Source is HtmlWebViewSource html ? Html_Links.Matches(html.Html ?? "").Cast<Match>() : Enumerable.Empty<Match>();
         }
 
         static string Image_Name(ImageSource source)

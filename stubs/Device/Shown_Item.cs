@@ -17,6 +17,7 @@ namespace Device
         Date,
         Time,
         Web,
+        Web_Link,
         Dialog_Button
     }
 
@@ -36,7 +37,7 @@ namespace Device
         /// <summary>The list (ListView, CollectionView) of a list item.</summary>
         public object Owner { get; set; }
 
-        /// <summary>The bound item of a list item.</summary>
+        /// <summary>The bound item of a list item; the address of a link in a web view.</summary>
         public object Data { get; set; }
 
         /// <summary>Group index of a grouped ListView item, else -1.</summary>

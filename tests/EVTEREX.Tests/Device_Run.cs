@@ -63,7 +63,7 @@ namespace EVTEREX.Tests
             return output.Substring(output.LastIndexOf("\n> ", output.LastIndexOf("\n> quit") - 1));
         }
 
-        public static Process Start_Server(out string api_Url)
+        public static Process Start_Server(out string api_Url, string data_Dir = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -71,7 +71,7 @@ namespace EVTEREX.Tests
             listener.Stop();
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             info.ArgumentList.Add(Output_Of("ApiServer"));
-            foreach (var a in new[] { "--urls", "http://127.0.0.1:" + port, "--data", New_Data_Dir() }) info.ArgumentList.Add(a);
+            foreach (var a in new[] { "--urls", "http://127.0.0.1:" + port, "--data", data_Dir ?? New_Data_Dir() }) info.ArgumentList.Add(a);
             var process = Process.Start(info);
             process.OutputDataReceived += (s, e) => { };
             process.BeginOutputReadLine();

@@ -93,9 +93,11 @@ namespace EVTEREX.evnetixmodel
                     {
                         case "Child_Benefit_End_Number":
                             // Refreshing updates tab models bound to views, so it is queued on the
-                            // main thread whatever thread raised the change.
+                            // main thread whatever thread raised the change. The next pay month
+                            // depends on the end number, so it is looked up again first.
                             MainThread.BeginInvokeOnMainThread(() =>
                             {
+                                Pagemodel_Global_Instance.Next_Pay_Month = classSystem.SelectPayMonth();
                                 Refresh_All_Tabs();
                             });
                             break;

@@ -216,6 +216,13 @@ namespace EVTEREX.ic_class
                                 // Started without awaiting; the check returns before the download
                                 // finishes.
                                 _ = Calendar_List_Create_New(Calendar_Version_Online);
+
+                                // The main screen shows the sync view until the calendar is
+                                // stored, so it picks its view again.
+                                MainThread.BeginInvokeOnMainThread(() =>
+                                {
+                                    EVTEREX.evnetixmodel.Pagemodel_Holder.Pagemodel_Main_Instance.Change_List(TabType.Calendar_None);
+                                });
                             }
                             int Amount_Version_Online = int.Parse(result["Amount_Version"].ToString());
 
@@ -269,10 +276,12 @@ namespace EVTEREX.ic_class
 
                         }
                         // The cache reset runs on the UI thread because this method can run off
-                        // it.
+                        // it; the child list is reloaded after it, so the month tabs sum up again
+                        // with the new rates (as after a bonus update).
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
                             App.Reset_Child_Payout_Cache();
+                            App.Refresh_Child_List();
                         });
 
 
@@ -382,6 +391,10 @@ namespace EVTEREX.ic_class
                         MideLor.debug.CoreLog.debugJSON("classSystem Calendar_List_Create_New got some data", Write_Out_DB);
 
                         CoreDB.InsertAll(Write_Out_DB, true);
+
+                        // The next pay month may have been looked up before these dates were
+                        // stored, so 0 makes Change_List look it up again.
+                        EVTEREX.evnetixmodel.Pagemodel_Holder.Pagemodel_Global_Instance.Next_Pay_Month = 0;
 
                         MideLor.debug.CoreLog.debug("classSystem Calendar_List_Create_New insert done");
                     }

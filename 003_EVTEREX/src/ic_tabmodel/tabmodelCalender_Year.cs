@@ -38,14 +38,19 @@ namespace EVTEREX.ic_tabmodel
                 // so the view shows no rows.
                 if (MideLor.CoreRun.Get<string>("Child_Benefit_End_Number", (object)null, false) != "" && MideLor.CoreRun.Get<string>("Child_Benefit_End_Number", (object)null, false)!="50")
                 {
+                    // The next pay month is this month or a later one, so a month before this
+                    // one is next year's.
+                    DateTime DateTimeNow = MideLor.CoreClock.DateTimeNow();
+                    int Next_Pay_Year = Pagemodel_Holder.Pagemodel_Global_Instance.Next_Pay_Month + 1 < DateTimeNow.Month ? DateTimeNow.Year + 1 : DateTimeNow.Year;
                     List<ic_db.table_pay_date_list> Child_Benefit_List_Work = MideLor.CoreDB.Query<ic_db.table_pay_date_list>("select * from pay_date_list where Pay_Date_Year=? and Child_Pay_Number=? order by Child_Pay_Number ASC", Calendar_Year.ToString(), MideLor.CoreRun.Get<string>("Child_Benefit_End_Number", (object)null, false));
                     foreach (ic_db.table_pay_date_list Data in Child_Benefit_List_Work)
                     {
                         DateTime Date_Pay_Day_Work = DateTime.ParseExact(Data.Pay_Date, "yyyy-MM-dd", App.CultureInfoDE);
                         viewmodelPay_Date_Year Year_List_Row_Work = new viewmodelPay_Date_Year(MideLor.CoreClock.getDate(Date_Pay_Day_Work), Data.Pay_Date_Day, Data.Child_Pay_Number, MideLor.CoreClock.getShortMonthName(Date_Pay_Day_Work), "(" + MideLor.CoreClock.getDayName(Date_Pay_Day_Work) + ")");
-                        // Highlights the month after Next_Pay_Month; a value of 12 gives 13, which
-                        // no month equals, so nothing is highlighted.
-                        if (Date_Pay_Day_Work.Month == Pagemodel_Holder.Pagemodel_Global_Instance.Next_Pay_Month + 1)
+                        // Highlights the month after Next_Pay_Month in the year of the next
+                        // payout; a value of 12 gives 13, which no month equals, so nothing is
+                        // highlighted.
+                        if (Date_Pay_Day_Work.Month == Pagemodel_Holder.Pagemodel_Global_Instance.Next_Pay_Month + 1 && Date_Pay_Day_Work.Year == Next_Pay_Year)
                         {
                             // A Xamarin.Forms color is assigned to a System.Drawing.Color property
                             // here and relies on a conversion between the two types.
