@@ -332,6 +332,8 @@ namespace Device
                 case WebView web:
                     lines.Add(Number(new Shown_Item(Item_Kind.Web, web)) + " Web: " + Web_Text(web));
                     return lines;
+                case MideLor.helper.PictureView picture_view:
+                    return Leaf_Lines(view, tappable, "(picture " + Picture_Size(picture_view.ImageSource) + ")");
                 case MideLor.helper.IconImage icon_image:
                     return Leaf_Lines(view, tappable, tappable ? "<" + icon_image.Icon + ">" : null);
                 case Image image:
@@ -742,6 +744,24 @@ namespace Device
             }
             text = Spaces.Replace(text, " ").Trim();
             return text.Length > 300 ? text.Substring(0, 300) + "…" : text;
+        }
+
+        /// <summary>The pixel size of a picture as the phone decodes it (e.g. "200x200"), or its file name.</summary>
+        static string Picture_Size(ImageSource source)
+        {
+            if (!(source is StreamImageSource stream_source) || stream_source.Stream == null) return Image_Name(source) ?? "";
+            try
+            {
+                using (System.IO.Stream stream = stream_source.Stream(System.Threading.CancellationToken.None).Result)
+                using (SkiaSharp.SKCodec codec = stream == null ? null : SkiaSharp.SKCodec.Create(stream))
+                {
+                    return codec == null ? "unreadable" : codec.Info.Width + "x" + codec.Info.Height;
+                }
+            }
+            catch (Exception)
+            {
+                return "unreadable";
+            }
         }
 
         static string Image_Name(ImageSource source)

@@ -65,6 +65,14 @@ namespace MideLor.page
             }
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // The page is kept in the menu's page list, so the section is picked again each time
+            // it is shown (the user may have logged in or out elsewhere).
+            Refresh_View();
+        }
+
         public void Refresh_View()
         {
             // A User_ID above zero counts as signed in; zero, negative or missing shows the login

@@ -221,7 +221,10 @@ namespace MideLor.pagemodel
                                     }
 
                                     // Save resized Version
-                                    Picture = PictureService.Current.Best_Fit(CorePictureHelper.ToByte(CorePictureHelper.ToStream(Picture_Path_New)), 1000, 1000);
+                                    using (Stream Picture_Stream = CorePictureHelper.ToStream(Picture_Path_New))
+                                    {
+                                        Picture = PictureService.Current.Best_Fit(CorePictureHelper.ToByte(Picture_Stream), 1000, 1000);
+                                    }
                                     // Overwrites the full-size copy with the result fitted to 1000
                                     // by 1000, so only the shrunk version stays under this name.
                                     CorePictureHelper.SaveByte(Picture_Path_New, Picture);
@@ -359,7 +362,10 @@ namespace MideLor.pagemodel
                                     }
 
                                     // Save resized Version
-                                    Picture = PictureService.Current.Best_Fit(CorePictureHelper.ToByte(CorePictureHelper.ToStream(Picture_Path_New)), 1000, 1000);
+                                    using (Stream Picture_Stream = CorePictureHelper.ToStream(Picture_Path_New))
+                                    {
+                                        Picture = PictureService.Current.Best_Fit(CorePictureHelper.ToByte(Picture_Stream), 1000, 1000);
+                                    }
                                     CorePictureHelper.SaveByte(Picture_Path_New, Picture);
 
 
