@@ -338,6 +338,8 @@ namespace Device
                         lines.Add(Number(new Shown_Item(Item_Kind.Web_Link, web) { Data = href }) + " link: " + One_Line(WebUtility.HtmlDecode(Html_Tags.Replace(link.Groups[2].Value, " "))) + " <" + href + ">");
                     }
                     return lines;
+                case MideLor.helper.PictureView picture_view:
+                    return Leaf_Lines(view, tappable, "(picture " + Picture_Size(picture_view.ImageSource) + ")");
                 case MideLor.helper.IconImage icon_image:
                     return Leaf_Lines(view, tappable, tappable ? "<" + icon_image.Icon + ">" : null);
                 case Image image:
@@ -774,6 +776,24 @@ namespace Device
         static IEnumerable<Match> Web_Links(WebView web)
         {
             return web.Source is HtmlWebViewSource html ? Html_Links.Matches(html.Html ?? "").Cast<Match>() : Enumerable.Empty<Match>();
+        }
+
+        /// <summary>The pixel size of a picture as the phone decodes it (e.g. "200x200"), or its file name.</summary>
+        static string Picture_Size(ImageSource source)
+        {
+            if (!(source is StreamImageSource stream_source) || stream_source.Stream == null) return Image_Name(source) ?? "";
+            try
+            {
+                using (System.IO.Stream stream = stream_source.Stream(System.Threading.CancellationToken.None).Result)
+                using (SkiaSharp.SKCodec codec = stream == null ? null : SkiaSharp.SKCodec.Create(stream))
+                {
+                    return codec == null ? "unreadable" : codec.Info.Width + "x" + codec.Info.Height;
+                }
+            }
+            catch (Exception)
+            {
+                return "unreadable";
+            }
         }
 
         static string Image_Name(ImageSource source)
