@@ -28,11 +28,14 @@ namespace EVTEREX
             Xamarin.Essentials.Platform.Init(this, bundle);
 
             Config.OverwriteMaster();
+            CorePerformance.Initialize();
             new CoreRun();
-            CoreRunMigration.Initialize();
             CorePushStart.Start_Android();
 
             LoadApplication(new App());
+            // The old store is read through Application.Current, which exists from here on.
+            CoreRunMigration.Initialize();
+            CorePerformance.Performance_Complete();
         }
     }
 }

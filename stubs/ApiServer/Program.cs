@@ -139,7 +139,16 @@ public static partial class Server
         foreach (var Item in C.Request.Query) { R.F[Item.Key] = Item.Value.ToString(); }
         if (C.Request.HasFormContentType)
         {
-            var Form = await C.Request.ReadFormAsync();
+            IFormCollection Form;
+            try
+            {
+                Form = await C.Request.ReadFormAsync();
+            }
+            catch (InvalidDataException)
+            {
+                // An empty multipart body (one part without name, as HttpClient sends a form with no parts) carries no fields.
+                Form = FormCollection.Empty;
+            }
             foreach (var Item in Form) { R.F[Item.Key] = Item.Value.ToString(); }
             R.Files = Form.Files;
         }

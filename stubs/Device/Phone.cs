@@ -38,6 +38,8 @@ namespace Device
             "  notifications       list the pending local notifications\n" +
             "  notify N            tap notification N of that list\n" +
             "  push k=v k2=\"v 2\"   a push message arrives with this data (k3='{\"json\":1}' too)\n" +
+            "  push-action ID k=v  tap the action button ID of a push notification with this data\n" +
+            "  push-dismiss k=v    swipe away a push notification with this data\n" +
             "  wait S              let the app run S seconds, then show the screen\n" +
             "  (empty line)        show the screen again\n" +
             "  quit                leave";
@@ -241,6 +243,10 @@ namespace Device
                         break;
                     case "push":
                         error = Push(rest);
+                        break;
+                    case "push-action":
+                    case "push-dismiss":
+                        error = Push_Notification_Intent(verb == "push-action", rest);
                         break;
                     case "wait":
                         if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds) || seconds < 0)
@@ -829,6 +835,39 @@ namespace Device
             Task delivery = Task.Run(() => MideLor.SwitchPushNotificationManager.Deliver(data));
             if (!delivery.Wait(TimeSpan.FromSeconds(30))) return "the push delivery did not finish within 30 s";
             return null;
+        }
+
+        /// <summary>
+        /// The user acts on a notification the push service showed: taps its action button ID
+        /// (push-action) or swipes it away (push-dismiss). As on the phone, the notification's intent,
+        /// with the message data as extras, goes to the app's broadcast receiver on the main thread.
+        /// </summary>
+        string Push_Notification_Intent(bool action, string rest)
+        {
+            List<string> tokens = Tokens(rest);
+            Android.Content.Intent intent = new Android.Content.Intent();
+            if (action)
+            {
+                if (tokens.Count == 0 || tokens[0].Contains('=')) return "push-action needs the action's id first, e.g. push-action open title=Hello";
+                intent.PutExtra(MideLor.SwitchPushNotificationManager.Action_Identifier_Key, tokens[0]);
+                tokens.RemoveAt(0);
+            }
+            foreach (string token in tokens)
+            {
+                int equals = token.IndexOf('=');
+                if (equals <= 0) return "push-action and push-dismiss take key=value pairs, e.g. push-dismiss title=Hello";
+                string key = token.Substring(0, equals);
+                string value = token.Substring(equals + 1);
+                // The push service puts the notification's id as a number.
+                if (key == "action_notification_id" && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int id)) intent.PutExtra(key, id);
+                else intent.PutExtra(key, value);
+            }
+            return On_Main_Thread(() =>
+            {
+                Android.Content.BroadcastReceiver receiver = action ? new MideLor.PushNotificationActionReceiver() : new MideLor.PushNotificationDeletedReceiver();
+                receiver.OnReceive((Android.Content.Context)activity ?? Android.App.Application.Context, intent);
+                return (string)null;
+            }, TimeSpan.FromSeconds(30));
         }
 
         /// <summary>

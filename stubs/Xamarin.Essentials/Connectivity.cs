@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Essentials package: Connectivity, read from the host's network
-// interfaces that are up (Wi-Fi and Ethernet; loopback does not count).
+// interfaces that are up (Wi-Fi, and Ethernet as the phone's Wi-Fi; loopback does not count).
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 
@@ -21,15 +21,14 @@ namespace Xamarin.Essentials
                     ConnectionProfile profile;
                     switch (network.NetworkInterfaceType)
                     {
+                        // The phone has no cable: the host's wired connection is the phone's Wi-Fi.
                         case NetworkInterfaceType.Wireless80211:
-                            profile = ConnectionProfile.WiFi;
-                            break;
                         case NetworkInterfaceType.Ethernet:
                         case NetworkInterfaceType.GigabitEthernet:
                         case NetworkInterfaceType.FastEthernetT:
                         case NetworkInterfaceType.FastEthernetFx:
                         case NetworkInterfaceType.Ethernet3Megabit:
-                            profile = ConnectionProfile.Ethernet;
+                            profile = ConnectionProfile.WiFi;
                             break;
                         case NetworkInterfaceType.Loopback:
                             continue;

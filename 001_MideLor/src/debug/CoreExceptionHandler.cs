@@ -131,7 +131,7 @@ namespace MideLor.debug
         {
             Dictionary<string, string> Assembly_List = CoreMaster.GetWELSATRAAssembly();
             CoreLog.error(exception, false);
-            string CoreDsn = "https://YOUR_SENTRY_KEY@sentry.example/10";
+            string CoreDsn = System.Environment.GetEnvironmentVariable("EVTEREX_SENTRY_DSN") ?? "https://YOUR_SENTRY_KEY@sentry.example/10";
             await Task.Run(async () =>
             {
                 string Environment = "production";

@@ -15,7 +15,7 @@ namespace MideLor.debug
     public class CoreScreenshot
     {
         public static bool Screenshot_Is_Running = false;
-        private static string Screenshot_URL = "https://screenshots.example/";
+        private static string Screenshot_URL = System.Environment.GetEnvironmentVariable("EVTEREX_SCREENSHOT_URL") ?? "https://screenshots.example/";
         public static readonly string Android_5 = "Android_5";
         public static readonly string iPhone_6_5 = "iPhone_6_5";
         public static readonly string iPhone_5_5 = "iPhone_5_5";

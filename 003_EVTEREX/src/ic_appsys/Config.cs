@@ -60,7 +60,7 @@ namespace EVTEREX.ic_appsys
                 CoreConfig.APP_Version = 1348;
 
                 // Sentry DSN
-                CoreConfig.Sentry_DSN = @"YOUR_SENTRY_DSN";
+                CoreConfig.Sentry_DSN = Environment.GetEnvironmentVariable("EVTEREX_SENTRY_DSN") ?? @"YOUR_SENTRY_DSN";
 
                 // Google Play Store Name
                 CoreConfig.Play_Store_Name = @"YOUR_PLAY_STORE_PACKAGE";

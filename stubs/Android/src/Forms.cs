@@ -1,6 +1,6 @@
 // Stand-in for the start-up part of Xamarin.Forms.Platform.Android (Forms.Init, Forms.IsInitialized,
 // [assembly: ExportRenderer]) for a headless host: Forms.Init installs a platform without a screen
-// (Device.PlatformServices, Device.Info, the system styles), registers the exported renderers and the
+// (Device.PlatformServices, Device.Info, the system styles, the Application.Properties store), registers the exported renderers and the
 // [assembly: Dependency] classes, and keeps the renderer table the host (the device) asks with
 // Forms.Get_Renderer_Type.
 using System;
@@ -69,6 +69,7 @@ namespace Xamarin.Forms
                 Device.Info = new Headless_Device_Info();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, Headless_System_Resources>();
+                DependencyService.Register<IDeserializer, Xamarin.Forms.Platform.Android.Deserializer>();
 
                 // What Xamarin.Forms does on every platform: renderers into Registrar.Registered, and the
                 // [assembly: Dependency] classes into DependencyService.
