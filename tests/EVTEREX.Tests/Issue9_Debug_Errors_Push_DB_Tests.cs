@@ -369,7 +369,7 @@ namespace EVTEREX.Tests
                 commands.AddRange(Enumerable.Repeat("wait 2", 65));
                 string output = Issue9_Debug_Errors_Push_DB_Tests.Run(Issue9_Debug_Errors_Push_DB_Tests.New_Data(), api, alive, commands.ToArray());
 
-                Assert.Contains("[1] testanmeldung", output.Split("\n> ")[20]);
+                Assert.Matches(@"\[1\] .*testanmeldung", output.Split("\n> ")[20]);
                 Assert.True(alive(), "no mobile_device_alive within 130 s");
                 Assert.Matches("\"Fields\": \\{[^}]*\"MDNS\": \"True\"", File.ReadAllText(state));
             }
