@@ -76,12 +76,6 @@ namespace EVTEREX
                 CorePerformance.Track("App MainPageStarted", true);
                 CoreMaster.MainPageStarted();
                 CorePerformance.Track("App MainPageStarted", false);
-
-                LocalNotificationCenter.Current.NotificationActionTapped += (NotificationActionEventArgs e) =>
-                {
-                    CoreLog.debug("CorePush App NotificationTapped");
-                    bool responce = CoreNotification_Open.Delegate(e);
-                };
             }
             catch (Exception ex)
             {

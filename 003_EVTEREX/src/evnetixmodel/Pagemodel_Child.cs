@@ -553,13 +553,12 @@ namespace EVTEREX.evnetixmodel
                 // sees field errors first.
                 if (String.IsNullOrWhiteSpace(Err_Text))
                 {
-                    // A duplicate is a row with the same escaped name and the same birth date
-                    // among Active rows. The name is escaped here just as it is when stored, so
-                    // both sides must keep using CoreDB.Escape or the match fails.
+                    // A duplicate is a row with the same name and the same birth date among
+                    // Active rows.
                     String queryColumns = "SELECT Child_ID from child_list where Child_Name=? and Child_Birth_Date=? and Child_Status_For_Server=?";
                     var queryResult = MideLor.CoreDB.Query<ic_db.table_child_list>(
                         queryColumns,
-                        MideLor.CoreDB.Escape(Child_Name_Entry),
+                        Child_Name_Entry,
                         Child_Birthday_Entry,
                         "Active"
                     );
@@ -616,7 +615,7 @@ namespace EVTEREX.evnetixmodel
                     ic_db.table_child_list table_child_list_data = new ic_db.table_child_list()
                     {
                         Child_Hash_For_Server = MideLor.CoreMaster.SyncHash(),
-                        Child_Name = MideLor.CoreDB.Escape(Child_Name_Entry),
+                        Child_Name = Child_Name_Entry,
                         Child_Birth_Date = Child_Birthday_Entry,
                         Child_Case = Child_Case_Selected.ID,
                         Child_Only_Count = MideLor.CoreValue.ConvertBoolToInt(Child_Only_Count_Switch),
@@ -694,7 +693,7 @@ namespace EVTEREX.evnetixmodel
                     String queryColumns2 = "SELECT * from child_list where Child_Name=? and Child_Birth_Date=? and Child_ID!=? and Child_Status_For_Server=?";
                     var queryResult2 = MideLor.CoreDB.Query<ic_db.table_child_list>(
                         queryColumns2,
-                        MideLor.CoreDB.Escape(Child_Name_Entry),
+                        Child_Name_Entry,
                         Child_Birthday_Entry,
                         Child_List_Row_Data.Child_ID,
                         "Active"
@@ -741,7 +740,7 @@ namespace EVTEREX.evnetixmodel
                     }
                     // The row read from the database is changed in place, so columns not set here
                     // keep their stored values, such as the hash, the insert time and the status.
-                    queryResult[0].Child_Name = MideLor.CoreDB.Escape(Child_Name_Entry);
+                    queryResult[0].Child_Name = Child_Name_Entry;
                     queryResult[0].Child_Birth_Date = this.Child_Birthday_Entry;
                     queryResult[0].Child_Case = Child_Case_Selected.ID;
                     queryResult[0].Child_Only_Count = MideLor.CoreValue.ConvertBoolToInt(Child_Only_Count_Switch);

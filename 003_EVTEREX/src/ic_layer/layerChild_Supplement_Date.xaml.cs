@@ -56,10 +56,7 @@ namespace EVTEREX.ic_layer
 	                // current-year defaults are kept.
 	                if (Pagemodel_Holder.Pagemodel_Child_Instance.Child_List_Row_Data.Child_Supplement_Valid_Till_DateTime.Year > 1970)
 	                {
-	                    // This call passes no culture, unlike the list entries. If the name
-	                    // differs from the list's spelling, the picker starts with no month
-	                    // selected.
-	                    monthSelection = CoreClock.getMonthName(Pagemodel_Holder.Pagemodel_Child_Instance.Child_List_Row_Data.Child_Supplement_Valid_Till_DateTime.Month);
+	                    monthSelection = CoreClock.getMonthName(Pagemodel_Holder.Pagemodel_Child_Instance.Child_List_Row_Data.Child_Supplement_Valid_Till_DateTime.Month, App.CultureInfoDE);
 	                    yearSelection = Pagemodel_Holder.Pagemodel_Child_Instance.Child_List_Row_Data.Child_Supplement_Valid_Till_DateTime.Year.ToString();
 	                }
 	            }

@@ -1,11 +1,14 @@
 // Stand-in for the Plugin.LocalNotification package (v10 API shape): the notification center of
 // the host "phone". Shown requests wait in the pending list (id -> request) until the host taps one
 // (Host_Tap, the device's "notify N"), which raises NotificationActionTapped on the main thread and
-// moves it to the delivered list; Cancel removes them.
+// moves it to the delivered list; Cancel removes them. As on a phone, the pending list outlives a
+// restart of the app: it is kept in Notifications_Pending.json in the app data folder.
 using Plugin.LocalNotification.EventArgs;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
@@ -62,8 +65,55 @@ namespace Plugin.LocalNotification
     public class NotificationService
     {
         private readonly object gate = new object();
-        private readonly Dictionary<int, NotificationRequest> pending = new Dictionary<int, NotificationRequest>();
+        private Dictionary<int, NotificationRequest> pending_list;
+        private string pending_path;
         private readonly Dictionary<int, NotificationRequest> delivered = new Dictionary<int, NotificationRequest>();
+
+        /// <summary>One kept notification in Notifications_Pending.json.</summary>
+        private class Kept_Request
+        {
+            public int NotificationId { get; set; }
+            public string Title { get; set; }
+            public string Description { get; set; }
+            public string ReturningData { get; set; }
+            public DateTime? NotifyTime { get; set; }
+        }
+
+        /// <summary>The pending list of the current data folder, read from its file on first use (call under gate).</summary>
+        private Dictionary<int, NotificationRequest> pending
+        {
+            get
+            {
+                string path = Path.Combine(FileSystem.AppDataDirectory, "Notifications_Pending.json");
+                if (pending_list == null || pending_path != path)
+                {
+                    pending_list = new Dictionary<int, NotificationRequest>();
+                    pending_path = path;
+                    if (File.Exists(path))
+                    {
+                        foreach (Kept_Request kept in JsonSerializer.Deserialize<List<Kept_Request>>(File.ReadAllText(path)) ?? new List<Kept_Request>())
+                        {
+                            pending_list[kept.NotificationId] = new NotificationRequest
+                            {
+                                NotificationId = kept.NotificationId,
+                                Title = kept.Title,
+                                Description = kept.Description,
+                                ReturningData = kept.ReturningData,
+                                Schedule = new NotificationRequestSchedule { NotifyTime = kept.NotifyTime }
+                            };
+                        }
+                    }
+                }
+                return pending_list;
+            }
+        }
+
+        /// <summary>Writes the pending list to its file (call under gate).</summary>
+        private void Save_Pending()
+        {
+            List<Kept_Request> kept = pending.Values.Select(r => new Kept_Request { NotificationId = r.NotificationId, Title = r.Title, Description = r.Description, ReturningData = r.ReturningData, NotifyTime = r.Schedule?.NotifyTime }).ToList();
+            File.WriteAllText(pending_path, JsonSerializer.Serialize(kept));
+        }
 
         public event NotificationActionTappedEventHandler NotificationActionTapped;
 
@@ -89,6 +139,7 @@ namespace Plugin.LocalNotification
             {
                 delivered.Remove(request.NotificationId);
                 pending[request.NotificationId] = request;
+                Save_Pending();
             }
             return Task.FromResult(true);
         }
@@ -107,6 +158,7 @@ namespace Plugin.LocalNotification
                     pending.Remove(id);
                     delivered.Remove(id);
                 }
+                Save_Pending();
             }
             return true;
         }
@@ -117,6 +169,7 @@ namespace Plugin.LocalNotification
             {
                 pending.Clear();
                 delivered.Clear();
+                Save_Pending();
             }
             return true;
         }
@@ -149,6 +202,7 @@ namespace Plugin.LocalNotification
                 {
                     pending.Remove(notificationId);
                     delivered[notificationId] = request;
+                    Save_Pending();
                 }
                 else if (!delivered.TryGetValue(notificationId, out request))
                 {
