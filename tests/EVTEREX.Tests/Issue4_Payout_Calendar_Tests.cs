@@ -26,17 +26,6 @@ namespace EVTEREX.Tests
                 .ToDictionary(group => group.Key, group => group.OrderBy(date => date).ToList());
         }
 
-        /// <summary>
-        /// A new data folder of the app in which the diagnostic-data question, which the first start
-        /// asks at random (1 in 10), has been answered already.
-        /// </summary>
-        static string New_App_Dir()
-        {
-            string data = Device_Run.New_Data_Dir();
-            File.WriteAllText(Path.Combine(data, "Preferences.json"), "{ \"Send_Diagnostic_Data_Layer_Hide_Forever\": { \"Type\": \"Boolean\", \"Value\": true } }");
-            return data;
-        }
-
         static bool Two_Years_Of_Tabs()
         {
             return DateTime.Now.Month >= 10 && Pay_Dates()[3].Any(date => date.Year == DateTime.Now.Year + 1);
@@ -63,7 +52,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void Calendar_Download_Leaves_The_Sync_View_And_The_Button_Loads_New_Dates()
         {
-            string data = New_App_Dir();
+            string data = Device_Run.New_Data_Dir();
             Assert.Contains("The payout dates are being loaded", Device_Run.Last_Screen(Device_Run.Session(data, null, "type 2 3")));
 
             // The first server has no pay dates for this year yet, the second one has them.
@@ -96,7 +85,7 @@ namespace EVTEREX.Tests
             using var server = Device_Run.Start_Server(out string url);
             try
             {
-                string output = Device_Run.Session(New_App_Dir(), url, Two_Children(true).Append(tap).ToArray());
+                string output = Device_Run.Session(Device_Run.New_Data_Dir(), url, Two_Children(true).Append(tap).ToArray());
                 string screen = Device_Run.Last_Screen(output);
 
                 DateTime pay = Pay_Dates()[3].First(date => date.Year == month.Year && date.Month == month.Month);
@@ -124,7 +113,7 @@ namespace EVTEREX.Tests
             using var server = Device_Run.Start_Server(out string url);
             try
             {
-                string[] screens = Device_Run.Session(New_App_Dir(), url, "tap 5", "wait 1", "tap " + box, "type 1 3", "menu", "tap 6").Split("\n> ");
+                string[] screens = Device_Run.Session(Device_Run.New_Data_Dir(), url, "tap 5", "wait 1", "tap " + box, "type 1 3", "menu", "tap 6").Split("\n> ");
                 var pay_Dates = Pay_Dates();
                 foreach (int shown in new[] { 2, 6 })
                 {
@@ -156,7 +145,7 @@ namespace EVTEREX.Tests
             try
             {
                 string[] commands = two_Years ? new[] { "type 2 3", "wait 1", "tap 3" } : new[] { "type 2 3", "wait 1" };
-                string[] screens = Device_Run.Session(New_App_Dir(), url, commands).Split("\n> ").Skip(2).Take(commands.Length - 1).ToArray();
+                string[] screens = Device_Run.Session(Device_Run.New_Data_Dir(), url, commands).Split("\n> ").Skip(2).Take(commands.Length - 1).ToArray();
 
                 // The next pay month: this month's pay day plus five days (past a weekend) not yet
                 // over, else the next month.
@@ -188,7 +177,7 @@ namespace EVTEREX.Tests
         public void Amount_And_Bonus_Updates_From_The_Server_Change_The_Sums()
         {
             (DateTime month, string tap) = Target_Tab();
-            string data = New_App_Dir();
+            string data = Device_Run.New_Data_Dir();
             using var server = Device_Run.Start_Server(out string url);
             string before;
             try
@@ -232,7 +221,7 @@ namespace EVTEREX.Tests
         [Fact]
         public void News_Are_Downloaded_Once_A_Day_Newest_First_And_A_Link_Goes_To_The_Launcher()
         {
-            string data = New_App_Dir();
+            string data = Device_Run.New_Data_Dir();
             using var server = Device_Run.Start_Server(out string url);
             string[] screens;
             try

@@ -27,17 +27,6 @@ namespace EVTEREX.Tests
 
         private static string Db_Path(string data) => Path.Combine(data, "home", ".config", "kindergeld.db3");
 
-        /// <summary>
-        /// A new app data folder in which the user already answered the diagnostics question (the
-        /// core offers that layer once, on one first start in ten, over whatever screen is shown).
-        /// </summary>
-        private static string New_Data_Dir()
-        {
-            string data = Device_Run.New_Data_Dir();
-            File.WriteAllText(Path.Combine(data, "Preferences.json"), "{\"Send_Diagnostic_Data_Layer_Hide_Forever\":{\"Type\":\"Boolean\",\"Value\":true}}");
-            return data;
-        }
-
         private static string[] Screens(string output) => output.Split("\n> ");
 
         private static int Amount(string screen) => int.Parse(Regex.Match(screen, @"Amount:\s+(\d+) €").Groups[1].Value, CultureInfo.InvariantCulture);
@@ -53,7 +42,7 @@ namespace EVTEREX.Tests
             using Process server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data_Dir();
+                string data = Device_Run.New_Data_Dir();
                 string output = Session(data, api,
                     new[] { "type 2 5", "menu", "tap 8", "tap 7", "tap 1" },
                     new[] { "type 1 Ben", "date 2 2005-01-01", "tap 8", "tap 1", "pick 3 2", "tap 8" },
@@ -92,7 +81,7 @@ namespace EVTEREX.Tests
             using Process server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data_Dir();
+                string data = Device_Run.New_Data_Dir();
                 // Edit form of a child with supplement: [8] valid till, [10] save, [11] delete, [12] cancel.
                 string output = Session(data, api,
                     new[] { "type 2 5", "menu", "tap 8" },
@@ -127,7 +116,7 @@ namespace EVTEREX.Tests
             using Process server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data_Dir();
+                string data = Device_Run.New_Data_Dir();
                 Device_Run.Session(data, api, "type 2 5", "menu", "tap 8", "type 1 Ben", "date 2 2012-01-01", "tap 7");
                 using (var db = new SQLiteConnection(Db_Path(data)))
                 {
@@ -154,7 +143,7 @@ namespace EVTEREX.Tests
             using Process server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data_Dir();
+                string data = Device_Run.New_Data_Dir();
                 DateTime birthday = DateTime.Today.AddDays(40);
                 string birth = birthday.AddYears(-5).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 // Settings page: [3] benefit time, [4] birthday switch, [5] interval, [6] birthday time, [8] vibration.
@@ -196,7 +185,7 @@ namespace EVTEREX.Tests
             using Process server = Device_Run.Start_Server(out string api);
             try
             {
-                string output = Device_Run.Session(New_Data_Dir(), api, "wait 2", "type 2 5",
+                string output = Device_Run.Session(Device_Run.New_Data_Dir(), api, "wait 2", "type 2 5",
                     "push data='{\"title\":\"Read\",\"message\":\"News\",\"payload\":{\"Action\":\"Notify_Just_Show\",\"Link\":\"https://www.app-site.example/n\"}}'",
                     "notifications", "notify 1",
                     "push data='{\"title\":\"Kids\",\"message\":\"Check\",\"payload\":{\"Action\":\"Notify_Just_Show\",\"Link\":\"menu_child\"}}'",

@@ -62,17 +62,6 @@ namespace EVTEREX.Tests
             return path;
         }
 
-        /// <summary>
-        /// A fresh install whose user has already answered the diagnostic-data question, which a
-        /// first start otherwise asks at random (1 in 10) in a layer over the screen.
-        /// </summary>
-        static string New_Install()
-        {
-            string data = Device_Run.New_Data_Dir();
-            File.WriteAllText(Path.Combine(data, "Preferences.json"), "{\"Send_Diagnostic_Data_Layer_Hide_Forever\": {\"Type\": \"Boolean\", \"Value\": true}}");
-            return data;
-        }
-
         static string[] Login_From_Main(string login, string password)
         {
             return new[] { "type 2 5", "menu", "tap 1", "type 1 " + login, "type 2 " + password, "wait 2" };
@@ -84,7 +73,7 @@ namespace EVTEREX.Tests
             using var server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Install();
+                string data = Device_Run.New_Data_Dir();
                 // Empty form, then everything but the terms (Return in the mail entry sends it).
                 string first = Device_Run.Session(data, api, "type 2 5", "menu", "tap 1", "tap 5", "tap 7", "tap 1",
                     "type 1 anna", "type 2 secret1", "type 3 anna@example.org");
@@ -114,7 +103,7 @@ namespace EVTEREX.Tests
             try
             {
                 Add_Account(api, "anna", "secret1", "anna@example.org");
-                string output = Device_Run.Session(New_Install(), api, "type 2 5", "menu", "tap 11", "tap 3", "tap 1",
+                string output = Device_Run.Session(Device_Run.New_Data_Dir(), api, "type 2 5", "menu", "tap 11", "tap 3", "tap 1",
                     "type 1 anna", "type 2 wrong", "type 2 secret1", "wait 1", "back", "tap 3", "tap 1", "menu");
                 string[] screens = output.Split("\n> ");
                 Assert.Contains("(pageSettingsAccount)", screens[4]);
@@ -144,7 +133,7 @@ namespace EVTEREX.Tests
             {
                 Add_Account(api, "anna", "secret1", "anna@example.org");
                 // Return in an entry sends the request; a refused one leaves the page open.
-                string output = Device_Run.Session(New_Install(), api, "type 2 5", "menu", "tap 1", "tap 4",
+                string output = Device_Run.Session(Device_Run.New_Data_Dir(), api, "type 2 5", "menu", "tap 1", "tap 4",
                     "tap 1", "type 1 nobody@example.org", "wait 1", "type 1 anna@example.org", "wait 1",
                     "tap 4", "tap 2", "type 1 anna", "type 2 nobody@example.org", "wait 1", "type 2 anna@example.org", "wait 1",
                     "tap 4", "tap 3", "type 1 bob", "type 2 anna@example.org", "wait 1", "type 1 anna", "wait 1");
@@ -171,7 +160,7 @@ namespace EVTEREX.Tests
             try
             {
                 Add_Account(api, "anna", "secret1", "anna@example.org");
-                string data = New_Install();
+                string data = Device_Run.New_Data_Dir();
                 var commands = Login_From_Main("anna", "secret1").Concat(new[] { "menu", "tap 1",
                     "type 4 wrong", "type 5 secret2", "type 6 secret2", "tap 7", "wait 1", "type 4 secret1", "tap 7", "wait 1",
                     "type 1 anna.new@example.org", "tap 2", "tap 4", Wide_Picture(), "wait 2", "tap 3", "wait 3", "menu" });
@@ -206,7 +195,7 @@ namespace EVTEREX.Tests
             try
             {
                 Add_Account(api, "anna", "secret1", "anna@example.org");
-                string data = New_Install();
+                string data = Device_Run.New_Data_Dir();
                 var commands = Login_From_Main("anna", "secret1").Concat(new[] { "menu", "tap 7", "type 1 Mia", "date 2 2020-05-04", "tap 7",
                     "menu", "tap 1", "tap 9", "tap 2", "tap 9", "tap 1", "wait 1", "menu", "tap 8" });
                 string output = Device_Run.Session(data, api, commands.ToArray());
@@ -232,8 +221,8 @@ namespace EVTEREX.Tests
             try
             {
                 Add_Account(api, "anna", "secret1", "anna@example.org");
-                string first = New_Install();
-                string second = New_Install();
+                string first = Device_Run.New_Data_Dir();
+                string second = Device_Run.New_Data_Dir();
                 Device_Run.Session(first, api, Login_From_Main("anna", "secret1").Concat(new[] { "menu", "tap 7", "type 1 Mia", "date 2 2020-05-04", "tap 7",
                     "menu", "tap 1", "tap 2", "tap 4", Wide_Picture(), "wait 2", "tap 3", "wait 3" }).ToArray());
 

@@ -32,7 +32,7 @@ namespace EVTEREX.Tests
             var server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data();
+                string data = Device_Run.New_Data_Dir();
                 var commands = new List<string> { "type 2 5", "menu", "tap 11", "tap 4" };
                 commands.AddRange(Enumerable.Repeat("tap 1", 11));
                 commands.AddRange(new[]
@@ -83,7 +83,7 @@ namespace EVTEREX.Tests
             var server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data();
+                string data = Device_Run.New_Data_Dir();
                 var commands = new List<string> { "type 2 5", "menu", "tap 11", "tap 4", "tap 3", "tap 4", "tap 1", "type 1 Max", "type 2 bad-mail", "tap 4", "tap 1", "type 2 max@example.org", "tap 4", "tap 1" };
                 commands.AddRange(Enumerable.Repeat("tap 1", 11));
                 commands.AddRange(new[] { "type 1 DEBUG_PASSWORD_PLACEHOLDER", "tap 2", "tap 3", "tap 10", "back", "back", "back", "tap 1", "toggle 5", "wait 2" });
@@ -116,7 +116,7 @@ namespace EVTEREX.Tests
             var server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data();
+                string data = Device_Run.New_Data_Dir();
                 Run(data, api, new[] { "type 2 5" }.Concat(Open_Debug).Concat(new[] { "tap 4", "tap 5" }).ToArray());
                 string pushed = Assert.Single(Received(server, "push"))["Fields"]["data"].ToString();
                 Assert.Contains("\"Notify_Just_Show\"", pushed);
@@ -162,7 +162,7 @@ namespace EVTEREX.Tests
             var server = Device_Run.Start_Server(out string api);
             try
             {
-                string[] s = Run(New_Data(), api, "type 2 5", Push("Screens", "Notify_Just_Show", "\"Link\":\"menu_screenshot_make\""), "notifications", "notify 1", "tap 4", "wait 1").Split("\n> ");
+                string[] s = Run(Device_Run.New_Data_Dir(), api, "type 2 5", Push("Screens", "Notify_Just_Show", "\"Link\":\"menu_screenshot_make\""), "notifications", "notify 1", "tap 4", "wait 1").Split("\n> ");
                 Assert.Contains("-- layer (layerScreenshot_Selection) --", s[4]);
                 Assert.Contains("1080/1920", s[4]);
                 Assert.Contains("[4] (Android 5)\n", s[4]);
@@ -182,7 +182,7 @@ namespace EVTEREX.Tests
         public void DB_Version_Bump_Renews_The_DB_And_Keeps_The_Calendar()
         {
             var server = Device_Run.Start_Server(out string api);
-            string data = New_Data();
+            string data = Device_Run.New_Data_Dir();
             try
             {
                 Assert.Matches(Month_Row, Device_Run.Last_Screen(Run(data, api, "type 2 5")));
@@ -207,7 +207,7 @@ namespace EVTEREX.Tests
             var server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data();
+                string data = Device_Run.New_Data_Dir();
                 Run(data, api, "type 2 5");
                 string db = Path.Combine(data, "home", ".config", "kindergeld.db3");
                 using (var connection = new SQLite.SQLiteConnection(db))
@@ -239,7 +239,7 @@ namespace EVTEREX.Tests
             var server = Device_Run.Start_Server(out string api);
             try
             {
-                string data = New_Data();
+                string data = Device_Run.New_Data_Dir();
                 Run(data, api);
                 // An install of the old app: its settings only in PropertyStore.forms.
                 string store = Path.Combine(Directory.GetDirectories(data, "AppFiles", SearchOption.AllDirectories).Single(), "PropertyStore.forms");
@@ -257,17 +257,6 @@ namespace EVTEREX.Tests
             {
                 server.Kill(true);
             }
-        }
-
-        /// <summary>
-        /// A new phone whose user has already answered the diagnostic question, which the app asks at
-        /// a first start by chance (1 in 10); the tests give their commands up front.
-        /// </summary>
-        internal static string New_Data()
-        {
-            string data = Device_Run.New_Data_Dir();
-            File.WriteAllText(Path.Combine(data, "Preferences.json"), "{\"Send_Diagnostic_Data_Layer_Hide_Forever\": {\"Type\": \"Boolean\", \"Value\": true}}");
-            return data;
         }
 
         static void Write_Property_Store(string file)
@@ -367,7 +356,7 @@ namespace EVTEREX.Tests
                 commands.AddRange(new[] { "type 1 DEBUG_PASSWORD_PLACEHOLDER", "tap 2", "tap 9", "wait 6", "menu", "menu" });
                 commands.Add(Issue9_Debug_Errors_Push_DB_Tests.Push("", "MDA", ""));
                 commands.AddRange(Enumerable.Repeat("wait 2", 65));
-                string output = Issue9_Debug_Errors_Push_DB_Tests.Run(Issue9_Debug_Errors_Push_DB_Tests.New_Data(), api, alive, commands.ToArray());
+                string output = Issue9_Debug_Errors_Push_DB_Tests.Run(Device_Run.New_Data_Dir(), api, alive, commands.ToArray());
 
                 Assert.Matches(@"\[1\] .*testanmeldung", output.Split("\n> ")[20]);
                 Assert.True(alive(), "no mobile_device_alive within 130 s");
