@@ -227,6 +227,17 @@ namespace MideLor
             if (CrossCoreAds.Admob.Is_Enabled == false) return null;
             
             var TaskCompletionSource = new TaskCompletionSource<bool>();
+            EventHandler onClosed = null;
+            EventHandler<AdsEventArgs> onFailed = null;
+            Action finish = () =>
+            {
+                On_Interstitial_Closed -= onClosed;
+                On_Interstitial_Failed_To_Load -= onFailed;
+                On_Interstitial_Failed_To_Show -= onFailed;
+                TaskCompletionSource.TrySetResult(true);
+            };
+            onClosed = (s, e) => finish();
+            onFailed = (s, e) => finish();
             
             CoreLog.debug("Ads AdmobInterstitial show");
             try
@@ -234,15 +245,24 @@ namespace MideLor
                 // An empty unit id skips loading entirely.
                 if (CoreAdsConfig.Admob_Interstitial_AdUnitId_Android != "")
                 {
+                    On_Interstitial_Loaded -= InterstitialListener_OnAdLoaded;
                     On_Interstitial_Loaded += InterstitialListener_OnAdLoaded;
+                    On_Interstitial_Closed += onClosed;
+                    On_Interstitial_Failed_To_Load += onFailed;
+                    On_Interstitial_Failed_To_Show += onFailed;
                     // load ad first, then show it inside event OnAdLoaded
                     this.interstitialService.LoadInterstitial(CoreAdsConfig.Admob_Interstitial_AdUnitId_Android);
+                }
+                else
+                {
+                    finish();
                 }
             }
             catch (Exception ex)
             {
                 // Failures are reported to Sentry and swallowed, and the task is still returned.
                 CoreExceptionHandler.SentryMideLorException(ex);
+                finish();
             }
 
             return Task.WhenAll(TaskCompletionSource.Task);
