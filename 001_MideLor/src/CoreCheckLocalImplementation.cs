@@ -47,7 +47,11 @@ namespace MideLor
             var resources = Application.Context.Resources;
             // GetIdentifier wants the bare resource name, so any extension is dropped first.
             var resourceName = Path.GetFileNameWithoutExtension(image);
-            var resourceId = resources.GetIdentifier(resourceName, image_path, Application.Context.PackageName);
+            var resourceId = resources.GetIdentifier(resourceName, image_path.Split('-')[0], Application.Context.PackageName);
+            if (resourceId == 0)
+            {
+                return false;
+            }
 
             // Uri Way
 
