@@ -1002,7 +1002,7 @@ namespace MideLor
                 // with the next argument in quotes. Example: "a=? and b=?" with [1, 2] gives
                 // "a='1' and b='2'". It only formats log text, and the statement sent to SQLite
                 // keeps its parameters.
-                while (enlassen >= 0 || zaehler > 10)
+                while (enlassen >= 0)
                 {
                     enlassen = query.IndexOf("?");
                     if (enlassen >= 0)
