@@ -77,6 +77,7 @@ namespace MideLor
 
             }
 
+            task.TrySetResult(true);
             return Task.WhenAll(task.Task);
         }
 
