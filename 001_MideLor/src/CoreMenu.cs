@@ -32,8 +32,8 @@ namespace MideLor
                 // double tap opens only one page.
                 if (Page_Navigation_Name != "" && !Open_Command_Running)
                 {
-                    // The flag is cleared only at the end of the try block; if anything throws
-                    // before that, it stays true and every later Navigate_To call is skipped.
+                    // The flag is cleared at the end of the try block, or in the catch block if
+                    // anything throws before that.
                     CoreMenu.Open_Command_Running = true;
 
                     // Short-circuit order matters: Open_Project_Page is called only for keys not
@@ -255,6 +255,7 @@ namespace MideLor
             }
             catch (Exception ex)
             {
+                CoreMenu.Open_Command_Running = false;
                 MideLor.debug.CoreExceptionHandler.SentryMideLorException(ex);
             }
         }
