@@ -133,7 +133,7 @@ namespace MideLor
                         NotificationId = Notification_Local_Item.Notification_List_ID,
                         Title = Notification_Local_Item.Notification_List_Title,
                         Description = Notification_Local_Item.Notification_List_Message,
-                        ReturningData = Notification_Local_Item.Notification_List_Type,
+                        ReturningData = MideLor.CoreCoding.SerializeToJson(string.IsNullOrEmpty(Notification_Local_Item.Notification_List_Type) ? new Dictionary<string, string>() : new Dictionary<string, string> { { "Type", Notification_Local_Item.Notification_List_Type } }),
                         Schedule = new Plugin.LocalNotification.NotificationRequestSchedule
                         {
                             NotifyTime = Notification_Local_Item.Notification_List_DateTime_Local
