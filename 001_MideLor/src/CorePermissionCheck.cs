@@ -240,10 +240,9 @@ namespace MideLor
 
                     CoreLog.debug("CorePermissionCheck CheckPermissionStatusRepeatedly " + permission_to_requested.ToString() + " Granted");
 
-                    // The command runs on a timer thread, not on the UI thread.
-                    command.Execute(null);
-                    // The timer is disposed only after the command has run; if Execute throws, the
-                    // timer keeps firing.
+                    // The command is posted to the UI thread.
+                    MainThread.BeginInvokeOnMainThread(() => command.Execute(null));
+                    // The timer is disposed once the command has been posted.
                     timer.Dispose();
                 }
                 else
