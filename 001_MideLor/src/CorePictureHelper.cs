@@ -89,7 +89,7 @@ namespace MideLor
                 // Wenn nur Picture_Remove, wird Picture_Old gelöscht
                 if (Delete_Allowed(Picture_Old))
                 {
-                    CorePictureHelper.Delete(Picture_Old);
+                    Task.Run(() => CorePictureHelper.Delete(Picture_Old)).Wait();
                 }
             }
             else
@@ -106,7 +106,7 @@ namespace MideLor
 
                 if (Picture_Old_Delete)
                 {
-                    CorePictureHelper.Delete(Picture_Old);
+                    Task.Run(() => CorePictureHelper.Delete(Picture_Old)).Wait();
                 }
                 if (Is_Default(Picture_New))
                 {
@@ -122,10 +122,17 @@ namespace MideLor
 
                     string Image_Short_New = Picture_New;
                     Return_Image = Picture_New.Replace(Default_prefix, Replace_With);
-                    // If the prefix was missing, this deletes the source file before it is read,
-                    // and the copy below has no stream to read from.
-                    CorePictureHelper.Delete(Return_Image);
-                    CorePictureHelper.SaveStream(Return_Image, CorePictureHelper.ToStream(Image_Short_New));
+                    // If the prefix was missing, the source is already at the target name and is
+                    // kept as it is.
+                    if (Return_Image != Image_Short_New)
+                    {
+                        Task.Run(() => CorePictureHelper.Delete(Return_Image)).Wait();
+                        CorePictureHelper.SaveStream(Return_Image, CorePictureHelper.ToStream(Image_Short_New));
+                    }
+                    else
+                    {
+                        Picture_New_Delete = false;
+                    }
 
                     List<table_picture_list> Picture_List = CoreDB.Query<table_picture_list>("select * from picture_list where Picture_Area=? and Picture_Area_ID=? and Picture_Status_For_Server=?",
                         Picture_Area_In, Picture_Area_ID_In, "Active");
@@ -172,9 +179,9 @@ namespace MideLor
             }
 
             Picture_Old = Return_Image;
-            // The setter deletes the previous Picture_New again; that file was already handled
-            // above.
-            Picture_New = "";
+            // The field is cleared directly so the setter does not delete the previous
+            // Picture_New again; that file was already handled above.
+            picture_New = "";
             Picture_Remove = false;
 
             CoreLog.debug("CorePictureHelper Save_Image_And_Return_Name Return_Image" + Return_Image);
