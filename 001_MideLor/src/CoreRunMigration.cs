@@ -167,6 +167,10 @@ namespace MideLor
                                 var Do_Save = true;
                                 var My_Key = Cache_Done.Key;
                                 var My_Value = Cache_Done.Value;
+                                if (My_Value == null)
+                                {
+                                    continue;
+                                }
                                 CoreLog.debug("MideLor.CoreRunMigration migrated " + My_Key);
                                 if (CoreConfig.App_Cache_Default.ContainsKey(My_Key))
                                 {
@@ -219,8 +223,8 @@ namespace MideLor
         /// <summary>
         /// Sorts old property entries into the typed dictionaries by substring match on the key.
         /// The branch order matters: a key holding several names goes to the first branch that
-        /// matches. Error log keys and "App_Cache_Data" keys are dropped. Every other key is copied
-        /// unchanged into App_Cache_Data.
+        /// matches. Error log keys, "App_Cache_Data" keys and null values are dropped. Every other
+        /// key is copied unchanged into App_Cache_Data.
         /// </summary>
         public static void Work_Cache(IDictionary<string, object> Dictionary_To_Work)
         {
@@ -229,6 +233,10 @@ namespace MideLor
             {
                 foreach (var Cache_Part in Dictionary_To_Work)
                 {
+                    if (Cache_Part.Value == null)
+                    {
+                        continue;
+                    }
                     var My_Key = Cache_Part.Key;
                     CorePerformance.Track("MideLor.CoreRunMigration Work_Cache " + My_Key);
                     if (My_Key.Contains("App_Push_Data"))

@@ -263,6 +263,7 @@ namespace EVTEREX.Tests
         {
             var properties = new Dictionary<string, object>
             {
+                ["User_Name"] = null,
                 ["Child_Benefit_End_Number"] = "7",
                 ["App_Version_Now"] = 1200,
                 ["Notification_Show_Vibrate"] = false,
