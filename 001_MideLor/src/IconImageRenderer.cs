@@ -35,6 +35,8 @@ namespace MideLor
             if (e.NewElement == null)
                 return;
             Image = e.NewElement as IconView;
+            if (Image == null)
+                return;
             UpdateImage();
         }
 
