@@ -23,7 +23,7 @@ namespace MideLor.ads {
             // An existing file with the same name is overwritten.
             File.WriteAllBytes(Downloaded_Image_Path, data);
 
-            return ImageSource.FromResource(Downloaded_Image_Path, typeof(AdsImageService).GetTypeInfo().Assembly);
+            return ImageSource.FromFile(Downloaded_Image_Path);
         }
 
         private static System.Net.WebClient _webClientBlobDownload = null;
