@@ -129,7 +129,7 @@ namespace MideLor.ads
             if (Ads_Type == Type_Interstitial)
             {
                 Next_Ads_Type = CoreRun.Get<String>("Interstitial_Service_Prio");
-                if (Next_Ads_Type == "Rand")
+                if (Next_Ads_Type == "Rand" && Interstitial_Service_Allowed.Count > 0)
                 {
                     var rng = new Random();
                     // Shuffles by random keys and takes the first entry.
@@ -146,7 +146,7 @@ namespace MideLor.ads
             else if (Ads_Type == Type_Banner)
             {
                 Next_Ads_Type = CoreRun.Get<String>("Banner_Service_Prio");
-                if (Next_Ads_Type == "Rand")
+                if (Next_Ads_Type == "Rand" && Banner_Service_Allowed.Count > 0)
                 {
                     var rng = new Random();
                     Next_Ads_Type = Banner_Service_Allowed.OrderBy(a => rng.Next()).ToList()[0];
