@@ -192,15 +192,15 @@ namespace MideLor.ads
         }
 
         /// <summary>
-        /// Subscribes to the static loader event and starts the request. The handler is never
-        /// removed, so each call adds another subscription, and a later finish event reaches every
-        /// Adview that ever called this.
+        /// Subscribes to the static loader event and starts the request. The handler is added at
+        /// most once and is removed when the next finish event arrives.
         /// </summary>
         private void LoadNewAd(int Ads_ID = 0)
         {
             CoreLog.debug("Adview LoadNewAd start");
             try
             {
+                AdsLoader.On_Banner_Finish -= AdsLoaded_PropertyChanged;
                 AdsLoader.On_Banner_Finish += AdsLoaded_PropertyChanged;
                 AdsLoader.Load_Banner_Ads(Placement_ID, SubCode,AdListener, Ads_ID);
             }
@@ -215,6 +215,7 @@ namespace MideLor.ads
         /// </summary>
         private void AdsLoaded_PropertyChanged(object sender, VM_Banner Ad_Banner_Object)
         {
+            AdsLoader.On_Banner_Finish -= AdsLoaded_PropertyChanged;
             if (Ad_Banner_Object != null)
             {
                 WorkAd(Ad_Banner_Object);
