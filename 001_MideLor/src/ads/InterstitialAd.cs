@@ -58,9 +58,9 @@ namespace MideLor.ads
             }
         }
         /// <summary>
-        /// Starts loading on a background thread. Each call adds another handler to the static
-        /// On_Interstitial_Finish event, and none is removed. Nothing happens while Placement_ID is
-        /// blank.
+        /// Starts loading on a background thread. Each call attaches one handler to the static
+        /// On_Interstitial_Finish event, which detaches itself when the event fires. Nothing happens
+        /// while Placement_ID is blank.
         /// </summary>
         public void LoadAd(int Ads_ID = 0)
         {
@@ -69,6 +69,7 @@ namespace MideLor.ads
                 if (!string.IsNullOrWhiteSpace(Placement_ID))
                 {
                     Interstitial_Model = new PM_Interstitial();
+                    AdsLoader.On_Interstitial_Finish -= AdsLoaded_PropertyChanged;
                     AdsLoader.On_Interstitial_Finish += AdsLoaded_PropertyChanged;
                     System.Threading.Tasks.Task.Run(() => AdsLoader.Load_Interstitial_Ads(Placement_ID, SubCode, AdListener, Ads_ID));
                 }
@@ -85,6 +86,7 @@ namespace MideLor.ads
         /// </summary>
         private void AdsLoaded_PropertyChanged(object sender, VM_Interstitial Ad_Interstitial_Object)
         {
+            AdsLoader.On_Interstitial_Finish -= AdsLoaded_PropertyChanged;
             if (Ad_Interstitial_Object != null)
             {
                 Interstitial_Model.Type = Ad_Interstitial_Object.Type;
