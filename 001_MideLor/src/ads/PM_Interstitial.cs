@@ -157,6 +157,7 @@ namespace MideLor.ads
             }
         }
 
+        static int close_Interval_Id = 0;
         /// <summary>
         /// Hides the close button at once and shows it again after 4000 ms.
         /// </summary>
@@ -164,14 +165,22 @@ namespace MideLor.ads
         {
             CoreLog.debug("PM_Interstitial Start_Close_Interval start", false);
             Close_Visible = false;
-            // The delay runs on a thread-pool thread, so Close_Visible changes and its
-            // notification are raised off the UI thread. The task is neither awaited nor
-            // cancelled, so the caller returns at once.
+            int id = Interlocked.Increment(ref close_Interval_Id);
+            // The delay runs on a thread-pool thread, and Close_Visible is set on the main
+            // thread, only by the most recent call. The task is not awaited, so the caller
+            // returns at once.
             Task asyncFunction = Task.Run(async () =>
             {
                 Thread.Sleep(4000);
-                Close_Visible = true;
-                CoreLog.debug("PM_Interstitial Start_Close_Interval finish", false);
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    if (id != Volatile.Read(ref close_Interval_Id))
+                    {
+                        return;
+                    }
+                    Close_Visible = true;
+                    CoreLog.debug("PM_Interstitial Start_Close_Interval finish", false);
+                });
             });
         }
 
