@@ -195,6 +195,7 @@ namespace MideLor.ads
             {
                 // The result arrives through On_Textlink_Finish and is handled by the VM_Textlink
                 // overload below.
+                AdsLoader.On_Textlink_Finish -= AdsLoaded_PropertyChanged;
                 AdsLoader.On_Textlink_Finish += AdsLoaded_PropertyChanged;
                 AdsLoader.Load_Textlink_Ads(Placement_ID, SubCode, AdListener, Ads_ID);
             }
@@ -207,6 +208,8 @@ namespace MideLor.ads
         /*Loaded Ad*/
         private void AdsLoaded_PropertyChanged(object sender, VM_Textlink Ad_Return)
         {
+            AdsLoader.On_Textlink_Finish -= AdsLoaded_PropertyChanged;
+
             // A null result leaves the current content in place.
             if (Ad_Return != null)
             {
