@@ -33,9 +33,8 @@ namespace MideLor
 
         public static long TotalSecondsLeftDP(DateTime input)
         {
-            // The UTC form of input is subtracted from local DateTime.Now, so the result is off by
-            // the device's UTC offset unless the device runs on UTC.
-            long returnvalue = (long)input.ToUniversalTime().Subtract(DateTime.Now).TotalSeconds;
+            // Both sides are in UTC, so the result does not depend on the device's UTC offset.
+            long returnvalue = (long)input.ToUniversalTime().Subtract(DateTime.UtcNow).TotalSeconds;
             return returnvalue;
         }
 
