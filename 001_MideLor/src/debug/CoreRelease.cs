@@ -24,11 +24,11 @@ namespace MideLor.debug
                 Version_Error = true;
             }
             String build = AppInfo.BuildString.Replace(".", "");
-            // A build longer than four digits is cut to the four characters starting at index 2;
+            // A build longer than four digits is cut to at most four characters starting at index 2;
             // for example "10123456" becomes "1234".
             if(build.Length>4)
             {
-                build = build.Substring(2, 4);
+                build = build.Substring(2, Math.Min(4, build.Length - 2));
             }
             if(must_be != build)
             {
