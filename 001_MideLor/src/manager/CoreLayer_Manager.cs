@@ -495,8 +495,9 @@ namespace MideLor.manager
                 CrossCoreAds.Admob.On_Admob_Loading_Allowed -= On_Admob_Check_PropertyChanged;
                 debug.CoreLog.debug("CoreLayer_Manager Interstitial_Admob_Show Admob_Loading_Allowed is true", false);
 
-                // This handler is added on every call and never removed here, so repeated calls
-                // can make one load failure run the fallback more than once.
+                // The handler is removed before it is added, so repeated calls keep one
+                // subscription and one load failure runs the fallback once.
+                CrossCoreAds.Admob.On_Interstitial_Failed_To_Load -= On_Admob_InterstitialAdFailedToLoad_PropertyChanged;
                 CrossCoreAds.Admob.On_Interstitial_Failed_To_Load += On_Admob_InterstitialAdFailedToLoad_PropertyChanged;
 
                 MainThread.BeginInvokeOnMainThread(() =>
@@ -509,6 +510,7 @@ namespace MideLor.manager
             {
                 // Defers the display until loading is allowed; the handler then calls this method
                 // again.
+                CrossCoreAds.Admob.On_Admob_Loading_Allowed -= On_Admob_Check_PropertyChanged;
                 CrossCoreAds.Admob.On_Admob_Loading_Allowed += On_Admob_Check_PropertyChanged;
                 debug.CoreLog.debug("CoreLayer_Manager Interstitial_Admob_Show Admob_Loading_Allowed is false", false);
             }
@@ -546,6 +548,7 @@ namespace MideLor.manager
                 CrossCoreAds.InternalAds.On_InternalAds_Loading_Allowed -= On_InternalAds_Check_PropertyChanged;
                 debug.CoreLog.debug("CoreLayer_Manager Interstitial_InternalAds_Show On_InternalAds_Loading_Allowed is true", false);
 
+                CrossCoreAds.InternalAds.OnInterstitialAdFailedToLoad -= On_InternalAds_InterstitialAdFailedToLoad_PropertyChanged;
                 CrossCoreAds.InternalAds.OnInterstitialAdFailedToLoad += On_InternalAds_InterstitialAdFailedToLoad_PropertyChanged;
 
                 MainThread.BeginInvokeOnMainThread(() =>
@@ -556,6 +559,7 @@ namespace MideLor.manager
             }
             else
             {
+                CrossCoreAds.InternalAds.On_InternalAds_Loading_Allowed -= On_InternalAds_Check_PropertyChanged;
                 CrossCoreAds.InternalAds.On_InternalAds_Loading_Allowed += On_InternalAds_Check_PropertyChanged;
                 debug.CoreLog.debug("CoreLayer_Manager Interstitial_InternalAds_Show On_InternalAds_Loading_Allowed is false", false);
             }
