@@ -15,9 +15,8 @@ namespace MideLor.manager
     public class CoreNotification_Manager
     {
         /// <summary>
-        /// The flag is left true if an exception is thrown during a sync, and it is not reset in
-        /// the catch block. After that, no full or single-type resync runs again for the rest of
-        /// the process.
+        /// The flag is reset in the catch block if an exception is thrown during a sync, so later
+        /// full and single-type resyncs can still run.
         /// </summary>
         static bool Notification_Sync_Is_Running = false;
         static List<string> Notification_Must_Sync_After_Run = new List<string>();
@@ -72,6 +71,7 @@ namespace MideLor.manager
             catch (Exception E)
             {
                 CoreExceptionHandler.SentryMideLorException(E);
+                Notification_Sync_Is_Running = false;
             }
         }
 
@@ -107,6 +107,7 @@ namespace MideLor.manager
             catch (Exception E)
             {
                 CoreExceptionHandler.SentryMideLorException(E);
+                Notification_Sync_Is_Running = false;
             }
         }
 
