@@ -171,7 +171,7 @@ namespace MideLor.pagemodel
                             cropimagesettings.AspectRatioX = 1;
                             cropimagesettings.AspectRatioY = 1;
 
-                            // The continuation runs whatever the outcome and is not bound to the
+                            // The continuation runs whatever the outcome and is bound to the
                             // main thread. Crop faults are only logged here, so the catch below
                             // never sees them. After a fault or a cancel, Picture_Path_New still
                             // names the uncropped copy.
@@ -249,7 +249,7 @@ namespace MideLor.pagemodel
                                     // Show Frame again
                                     Frame_Visible = true;
                                 }
-                            });
+                            }, TaskScheduler.FromCurrentSynchronizationContext());
 
                             CoreLog.debug("Pagemodel_User_Picture_Change Picture_Make_Own_Image_Command end");
                         }
@@ -323,7 +323,7 @@ namespace MideLor.pagemodel
                             cropimagesettings.AspectRatioY = 1;
 
                             // As in the camera flow, crop faults are logged and not rethrown, and
-                            // the continuation may run off the main thread.
+                            // the continuation runs on the main thread.
                             await PictureService.Current.Crop(cropimagesettings, Image_Full_Path).ContinueWith(t =>
                             {
                                 if (t.IsFaulted)
@@ -384,7 +384,7 @@ namespace MideLor.pagemodel
                                     // Show Frame again
                                     Frame_Visible = true;
                                 }
-                            });
+                            }, TaskScheduler.FromCurrentSynchronizationContext());
                         }
                         catch (Exception ex)
                         {
