@@ -43,10 +43,9 @@ namespace MideLor.pagemodel
         #endregion
 
         /// <summary>
-        /// Static, so only the first instance ever built sets the app icon and reads the cache.
-        /// Later instances keep the field defaults until Read_Or_Reset_From_App_Cache is called.
+        /// Per instance, so each new instance sets the app icon and reads the cache once.
         /// </summary>
-        private static bool Initialized;
+        private bool Initialized;
 
         public Pagemodel_User_Self_Edit()
         {
