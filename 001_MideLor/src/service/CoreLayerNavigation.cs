@@ -80,7 +80,7 @@ namespace MideLor.service
                     throw new Exception("No Page in LayerStack");
                 }
                 // Last() relies on the dictionary's enumeration order to give the newest entry.
-                // That order only holds while no key has been removed and the slot reused.
+                // Removals rebuild the dictionary, so that order stays the order of adding.
                 var page = LayerStack.Last();
                 return Close(page.Value);
             }
@@ -212,13 +212,14 @@ namespace MideLor.service
                 {
                     try
                     {
-                        if (CoreViewmodel.CoreNavigation_Instance.FlyoutPage_Navigation.Navigation.ModalStack.Count > 0)
+                        var modalStack = CoreViewmodel.CoreNavigation_Instance.FlyoutPage_Navigation.Navigation.ModalStack;
+                        if (modalStack.Count > 0 && modalStack.Last() == Layer_To_Close)
                         {
-                            // Pops whatever modal is on top, which may not be Layer_To_Close. The
+                            // Pops the modal on top, which is Layer_To_Close. The
                             // popped page's type is what gets removed from the stack, as the log
                             // line shows.
                             var page = await CoreViewmodel.CoreNavigation_Instance.FlyoutPage_Navigation.Navigation.PopModalAsync();
-                            _layerStack.Remove(page.GetType().ToString());
+                            RemoveLayer(page.GetType().ToString());
                             CoreLog.debug($"CoreLayerNavigation Remove {Layer_To_Close.GetType().ToString()} but has {page.GetType().ToString()}");
                             if (_layerStack.Count > 0)
                             {
@@ -227,6 +228,10 @@ namespace MideLor.service
                                 await Task.Delay(100);
                                 Add(_layerStack.Last().Value);
                             }
+                        }
+                        else
+                        {
+                            RemoveLayer(Layer_To_Close.GetType().ToString());
                         }
 
                         // Not reached if the pop throws, so the block flag stays set and
@@ -250,15 +255,20 @@ namespace MideLor.service
                    {
                        try
                        {
-                           if (Application.Current.MainPage.Navigation.ModalStack.Count > 0)
+                           var modalStack = Application.Current.MainPage.Navigation.ModalStack;
+                           if (modalStack.Count > 0 && modalStack.Last() == Layer_To_Close)
                            {
                                var page = await Application.Current.MainPage.Navigation.PopModalAsync();
-                               _layerStack.Remove(page.GetType().ToString());
+                               RemoveLayer(page.GetType().ToString());
                                CoreLog.debug($"CoreLayerNavigation Remove {Layer_To_Close.GetType().ToString()} but has {page.GetType().ToString()}");
                                if (_layerStack.Count > 0)
                                {
                                    Add(_layerStack.Last().Value);
                                }
+                           }
+                           else
+                           {
+                               RemoveLayer(Layer_To_Close.GetType().ToString());
                            }
                            _layerBlockMove = false;
                        }
@@ -278,7 +288,21 @@ namespace MideLor.service
         {
             if (_layerStack.ContainsKey(page.GetType().ToString()))
             {
-                _layerStack.Remove(page.GetType().ToString());
+                RemoveLayer(page.GetType().ToString());
+            }
+        }
+
+        /// <summary>
+        /// Removes the entry and rebuilds the dictionary, so its enumeration order stays the order
+        /// in which the pages were added.
+        /// </summary>
+        private void RemoveLayer(string key)
+        {
+            var remaining = _layerStack.Where(entry => entry.Key != key).ToList();
+            _layerStack.Clear();
+            foreach (var entry in remaining)
+            {
+                _layerStack.Add(entry.Key, entry.Value);
             }
         }
 
