@@ -150,7 +150,8 @@ namespace MideLor
         
         /// <summary>
         /// Longer intervals get a longer window: "1D" gives 14 days from now, and "2W" and "1M"
-        /// give four months. Unlisted codes, weekdays among them, fall through to two months.
+        /// give four months. Other month codes end two months past their start. Remaining unlisted
+        /// codes, weekdays among them, fall through to two months.
         /// </summary>
         private void End_DateTime()
         {
@@ -189,6 +190,10 @@ namespace MideLor
             else if (Interval_In == "1M")
             {
                 Interval_End_DateTime = Interval_End_DateTime.AddMonths(4);
+            }
+            else if (Interval_In.EndsWith("M") == true)
+            {
+                Interval_End_DateTime = Interval_End_DateTime.AddMonths(Int16.Parse(Interval_In.Substring(0, 1)) + 2);
             }
             else
             {
