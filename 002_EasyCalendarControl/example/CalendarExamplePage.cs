@@ -73,7 +73,7 @@ namespace EasyCalendarControl.Example
 
     /// <summary>
     /// The calendar of this month with two markers, the 10th in red and the 20th in blue with a bell.
-    /// The control draws a new month without markers, so the page sets them again for each month shown.
+    /// The markers hold dates of one month, so the page sets them again for each month shown.
     /// </summary>
     public class CalendarExamplePage : ContentPage
     {

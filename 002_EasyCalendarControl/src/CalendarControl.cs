@@ -52,29 +52,16 @@ namespace EasyCalendarControl
             }
             set
             {
-                // SetValue raises DTPropertyChanged, which assigns Date again and re-enters this
-                // setter. The inner SetValue stores an equal value, so it raises no further change
-                // callback, and the recursion stops after one extra pass. The result is that
-                // CreateDate, the label update and DateChanged each run twice for one outside
-                // assignment.
+                // SetValue raises DTPropertyChanged, which runs the redraw, the label update and
+                // DateChanged once for each change.
                 SetValue(DateProperty, value);
-                // CreateDate must run before the label and event updates, so that listeners see
-                // the start date and grid for the new month.
-                CreateDate();
-                #region MonthChanged
-
-                OnPropertyChanged(nameof(Date));
-                // Month_Name reads Date, so this must follow SetValue.
-                Month_Name_Label.Text = Month_Name;
-                MOn_Date_Changed();
-                #endregion
             }
         }
 
 
         /// <summary>
-        /// A change made by a binding or XAML reaches the control only through this callback, which
-        /// forwards it to the CLR setter so that the redraw side effects also run for bound values.
+        /// A change made by code, a binding or XAML reaches the control through this callback, which
+        /// runs the redraw side effects once for each change.
         /// </summary>
         private static void DTPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -85,7 +72,16 @@ namespace EasyCalendarControl
             }
             if (newValue is DateTime)
             {
-                self.Date = (DateTime)newValue;
+                // CreateDate must run before the label and event updates, so that listeners see
+                // the start date and grid for the new month.
+                self.CreateDate();
+                #region MonthChanged
+
+                self.OnPropertyChanged(nameof(Date));
+                // Month_Name reads Date, so this must follow SetValue.
+                self.Month_Name_Label.Text = self.Month_Name;
+                self.MOn_Date_Changed();
+                #endregion
             }
         }
         #endregion Date
@@ -252,7 +248,7 @@ namespace EasyCalendarControl
             set
             {
                 SetValue(IsRangeProperty, value);
-                Calendar_Redraw();
+                CreateDate();
             }
         }
 
@@ -533,9 +529,10 @@ namespace EasyCalendarControl
                 if (DrawLines == -1)
                 {
                     // Assigning through the property re-enters Calendar_Redraw, through the setter
-                    // and change callback, before this pass continues. Later passes see 7 and skip
-                    // this branch.
+                    // and change callback, which draws the full grid. Later passes see 7 and skip
+                    // this branch, and this pass ends here.
                     DrawLines = 7;
+                    return;
                 }
                 for (int Week_While = 1; Week_While <= DrawLines; Week_While++)
                 {
@@ -603,6 +600,7 @@ namespace EasyCalendarControl
                         Week_While = DrawLines + 1;
                     }
                 }
+                Calendar_Redraw_Marker();
             }
         }
 
