@@ -8,7 +8,7 @@ namespace EVTEREX.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool isxDouble = Double.TryParse(value.ToString(), out double v);
+            bool isxDouble = Double.TryParse(value?.ToString(), out double v);
 
             if (isxDouble && v > 0)
             {
