@@ -17,7 +17,7 @@ namespace EVTEREX.evnetix {
                 CoreRun.Call_Stats("New_Documents_Page");
                 // If the flag is false the banner area is hidden and no banner is built.
                 if (CoreRun.Get<bool>("Ads_Allowed_Show")) {
-                    Task.Run(async () => {
+                    MainThread.BeginInvokeOnMainThread(() => {
                         var newBannerView = new AdsBanner();
                         newBannerView.VerticalOptions = LayoutOptions.StartAndExpand;
                         newBannerView.HeightRequest = 75;
