@@ -43,7 +43,7 @@ namespace EVTEREX.evnetix
                 ******************/
                 if (Get<bool>("Ads_Allowed_Show"))
                 {
-                    Task.Run(async () => {
+                    MainThread.BeginInvokeOnMainThread(() => {
                         var ScreenAdsBanner = new MideLor.AdsBanner() {
                             VerticalOptions = LayoutOptions.StartAndExpand,
                             HeightRequest = 75,
