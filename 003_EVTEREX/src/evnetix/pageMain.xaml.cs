@@ -52,7 +52,7 @@ namespace EVTEREX.evnetix
                 }
                 
                 if (!CrossCoreAds.HideAds()) {                   
-                    // The banner is built and added to AdBannerLayout on a thread-pool thread, not
+                    // The banner is built on a thread-pool thread and added to AdBannerLayout on
                     // the UI thread; the constructor returns without waiting, so the banner may
                     // appear after the page is shown.
                     Task.Run(async () =>
@@ -60,7 +60,7 @@ namespace EVTEREX.evnetix
                         CorePerformance.Track("pageMain Ads Banner Background", true);
                         AdsBanner AdBanner = new AdsBanner { VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 75, BackgroundColor = Color.Transparent };
 
-                        AdBannerLayout.Children.Add(AdBanner);
+                        MainThread.BeginInvokeOnMainThread(() => AdBannerLayout.Children.Add(AdBanner));
                         CorePerformance.Track("pageMain Ads Banner Background", false);
                     });
                 }                
