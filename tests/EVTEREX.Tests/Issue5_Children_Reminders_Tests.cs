@@ -47,13 +47,16 @@ namespace EVTEREX.Tests
                     new[] { "type 2 5", "menu", "tap 8", "tap 7", "tap 1" },
                     new[] { "type 1 Ben", "date 2 2005-01-01", "tap 8", "tap 1", "pick 3 2", "tap 8" },
                     new[] { "tap 1", "type 1 Ben", "date 2 2005-01-01", "pick 3 2", "tap 8", "tap 1", "tap 9", "tap 1" },
-                    Add_Anna_With_Supplement,
+                    new[] { "type 1 Anna O'Brien", "date 2 2015-03-20", "toggle 6", "type 7 120", "tap 10", "tap 1" },
+                    Add_Anna_With_Supplement.Skip(4).ToArray(),
                     new[] { "back" });
                 string[] screens = Screens(output);
 
                 Assert.Contains("Please enter the child's name.", screens[4]);
                 Assert.Contains("Please select the child's situation (from 18 years on).", screens[8]);
                 Assert.Contains("This child has already been entered.", screens[16]);
+                // A supplement without its valid-till month is refused, not stored without an end.
+                Assert.Contains("was not recognized as a valid DateTime", screens[24]);
 
                 string list = screens[screens.Length - 3];
                 Assert.Contains("(pageChild)", list);

@@ -605,8 +605,10 @@ namespace EVTEREX.evnetixmodel
                             var diff = toDate.AddDays(-1);
                             child_Supplement_Valid_Till_Child_Benefit_End_DateTime = diff;
                         }
-                        catch (FormatException)
+                        catch (FormatException ex)
                         {
+                            MideLor.CoreAlert.Dialog(ex.Message);
+                            return;
                         }
                         child_Supplement_Valid_Remember_DateTime = Child_Supplement_Valid_Remember_Entry;
                     }
@@ -733,8 +735,10 @@ namespace EVTEREX.evnetixmodel
                             var diff = toDate.AddDays(-1);
                             child_Supplement_Valid_Till_Child_Benefit_End_DateTime = diff;
                         }
-                        catch (FormatException)
+                        catch (FormatException ex)
                         {
+                            MideLor.CoreAlert.Dialog(ex.Message);
+                            return;
                         }
                         child_Supplement_Valid_Remember_DateTime = Child_Supplement_Valid_Remember_Entry;
                     }
