@@ -126,8 +126,8 @@ namespace EVTEREX.evnetixmodel
 
         /// <summary>
         /// Wraps bare addresses in &lt;a&gt; tags. Dots inside &lt;nolink&gt; blocks, existing
-        /// &lt;a&gt;…&lt;/a&gt; tags and between digits are masked with a placeholder first,
-        /// because the link pattern needs a dot and so cannot match there.
+        /// &lt;a&gt;…&lt;/a&gt; and &lt;img&gt; tags and between digits are masked with a
+        /// placeholder first, because the link pattern needs a dot and so cannot match there.
         /// </summary>
         public static string AutoHyperlinks(string strvar, string param)
         {
@@ -146,6 +146,12 @@ namespace EVTEREX.evnetixmodel
             for (int i = 0; i < ignores2.Count; i++)
             {
                 ret = ret.Replace(ignores2[i].ToString(), ignores2[i].ToString().Replace(".", "[[[pk:period]]]"));
+            }
+            System.Text.RegularExpressions.Regex ignore3 = new System.Text.RegularExpressions.Regex(@"<img(.*?)>", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace | RegexOptions.Singleline);
+            MatchCollection ignores3 = ignore3.Matches(ret);
+            for (int i = 0; i < ignores3.Count; i++)
+            {
+                ret = ret.Replace(ignores3[i].ToString(), ignores3[i].ToString().Replace(".", "[[[pk:period]]]"));
             }
 
             // Keeps numbers such as "3.5" from being read as an address.
