@@ -216,6 +216,21 @@ namespace EVTEREX.Tests
             {
                 new_Server.Kill(true);
             }
+
+            // A server with only one bonus month leaves the other two slots empty.
+            File.WriteAllText(Path.Combine(new_Dir, "bonus_months.json"), "[ { \"Month\": \"" + month.ToString("yyyy-MM") + "\", \"Amount\": 160 }, { \"Month\": \"\", \"Amount\": 0 }, { \"Month\": \"\", \"Amount\": 0 } ]");
+            preferences = JsonNode.Parse(File.ReadAllText(preferences_File));
+            preferences["Month_Bonus_Last_Check_DateTime"]["Value"] = DateTime.Now.AddDays(-30).ToString("o", CultureInfo.InvariantCulture);
+            File.WriteAllText(preferences_File, preferences.ToJsonString());
+            using var one_Bonus_Server = Device_Run.Start_Server(out string one_Bonus_Url, new_Dir);
+            try
+            {
+                Assert.Matches(@"Amount:\s+860 €", Device_Run.Last_Screen(Device_Run.Session(data, one_Bonus_Url, tap)));
+            }
+            finally
+            {
+                one_Bonus_Server.Kill(true);
+            }
         }
 
         [Fact]

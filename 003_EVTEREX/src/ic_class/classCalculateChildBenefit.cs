@@ -29,26 +29,29 @@ namespace EVTEREX.ic_class
             {
 
 
-                // Dictionary.Add throws on a duplicate key, so two bonus slots holding the same
-                // month string send the whole calculation to the catch block.
+                // Unset bonus slots are skipped, and when two slots hold the same month string only
+                // the first one counts.
                 Dictionary<string, int> Month_Bonus_Dictionary = new Dictionary<string, int>();
                 string MonthBonusDataYM_1 = CoreRun.Get<string>("Month_Bonus_1");
 
                 int MonthBonusAmount_1 = CoreRun.Get<int>("Month_Bonus_1_Amount");
 
-                Month_Bonus_Dictionary.Add(MonthBonusDataYM_1, MonthBonusAmount_1);
+                if (!string.IsNullOrEmpty(MonthBonusDataYM_1) && !Month_Bonus_Dictionary.ContainsKey(MonthBonusDataYM_1))
+                    Month_Bonus_Dictionary.Add(MonthBonusDataYM_1, MonthBonusAmount_1);
 
                 string MonthBonusDataYM_2 = CoreRun.Get<string>("Month_Bonus_2");
 
                 int MonthBonusAmount_2 = CoreRun.Get<int>("Month_Bonus_2_Amount");
 
-                Month_Bonus_Dictionary.Add(MonthBonusDataYM_2, MonthBonusAmount_2);
+                if (!string.IsNullOrEmpty(MonthBonusDataYM_2) && !Month_Bonus_Dictionary.ContainsKey(MonthBonusDataYM_2))
+                    Month_Bonus_Dictionary.Add(MonthBonusDataYM_2, MonthBonusAmount_2);
 
                 string MonthBonusDataYM_3 = CoreRun.Get<string>("Month_Bonus_3");
 
                 int MonthBonusAmount_3 = CoreRun.Get<int>("Month_Bonus_3_Amount");
 
-                Month_Bonus_Dictionary.Add(MonthBonusDataYM_3, MonthBonusAmount_3);
+                if (!string.IsNullOrEmpty(MonthBonusDataYM_3) && !Month_Bonus_Dictionary.ContainsKey(MonthBonusDataYM_3))
+                    Month_Bonus_Dictionary.Add(MonthBonusDataYM_3, MonthBonusAmount_3);
                 // Rate keys use suffixes _1, _3 and _4 for the year; these are the values saved
                 // under server-supplied keys in Child_Benefit_Refresh_Async.
                 int Child_Benefit = CoreRun.Get<int>("Child_Benefit_" + Year + "_1");
