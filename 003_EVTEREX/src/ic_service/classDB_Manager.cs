@@ -54,7 +54,13 @@ namespace EVTEREX.ic_service
                     { 
                         foreach (ic_db.table_children_v62 Children_Data in Child_List_Old)
                         {
+                          try
+                          {
                             int int_child_case = 0;
+                            if (Children_Data.Children_Job == null)
+                            {
+                                Children_Data.Children_Job = "";
+                            }
                             // A one-character job is taken as a case number; if it is not numeric,
                             // TryParse leaves the case at 0.
                             if (Children_Data.Children_Job.Length == 1)
@@ -134,6 +140,11 @@ namespace EVTEREX.ic_service
 
                             CoreLog.debugJSON("CoreDB", Child_Data);
                             CoreDB.Insert(Child_Data);
+                          }
+                          catch (Exception ex)
+                          {
+                            CoreExceptionHandler.SentryException(ex);
+                          }
                         }
                     }
                 }
