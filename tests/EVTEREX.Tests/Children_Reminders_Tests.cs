@@ -13,7 +13,7 @@ namespace EVTEREX.Tests
     /// Children (add, edit, delete, entitlement cards, Kinderzuschlag date layer, missing-case layer) and
     /// local reminders (scheduling, settings page, taps), driven on the device as a user does.
     /// </summary>
-    public class Issue5_Children_Reminders_Tests
+    public class Children_Reminders_Tests
     {
         // The child page after "menu", "tap 8" with the add form open: [1] name, [2] birth date,
         // [3]/[4] only-count, [5]/[6] supplement switch; with the switch on [7] amount, [8] valid till,

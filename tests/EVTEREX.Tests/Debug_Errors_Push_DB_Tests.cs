@@ -14,10 +14,10 @@ using Xunit;
 namespace EVTEREX.Tests
 {
     /// <summary>
-    /// Issue 9: the debug area, error reporting, remote push, the screenshot layer, the DB life-cycle
+    /// The debug area, error reporting, remote push, the screenshot layer, the DB life-cycle
     /// layers and the start-up migration, run as a user does on the device with the server stand-in.
     /// </summary>
-    public class Issue9_Debug_Errors_Push_DB_Tests
+    public class Debug_Errors_Push_DB_Tests
     {
         /// <summary>From the main screen: settings, about, the version tapped 11 times, the password.</summary>
         static readonly string[] Open_Debug = new[] { "menu", "tap 11", "tap 4" }
@@ -331,7 +331,7 @@ namespace EVTEREX.Tests
     }
 
     /// <summary>The device's alive answer comes 1 to 120 s after the push; this test waits for it.</summary>
-    public class Issue9_Alive_Push_Tests
+    public class Alive_Push_Tests
     {
         [Fact]
         public void Fake_Login_Registers_The_Device_And_An_MDA_Push_Answers_Alive()
@@ -355,9 +355,9 @@ namespace EVTEREX.Tests
                 commands.AddRange(new[] { "menu", "tap 11", "tap 4" });
                 commands.AddRange(Enumerable.Repeat("tap 1", 11));
                 commands.AddRange(new[] { "type 1 DEBUG_PASSWORD_PLACEHOLDER", "tap 2", "tap 9", "wait 6", "menu", "menu" });
-                commands.Add(Issue9_Debug_Errors_Push_DB_Tests.Push("", "MDA", ""));
+                commands.Add(Debug_Errors_Push_DB_Tests.Push("", "MDA", ""));
                 commands.AddRange(Enumerable.Repeat("wait 2", 65));
-                string output = Issue9_Debug_Errors_Push_DB_Tests.Run(Device_Run.New_Data_Dir(), api, alive, commands.ToArray());
+                string output = Debug_Errors_Push_DB_Tests.Run(Device_Run.New_Data_Dir(), api, alive, commands.ToArray());
 
                 Assert.Matches(@"\[1\] .*testanmeldung", output.Split("\n> ")[20]);
                 Assert.True(alive(), "no mobile_device_alive within 130 s");

@@ -14,10 +14,10 @@ using Xunit;
 namespace EVTEREX.Tests
 {
     /// <summary>
-    /// Issue 8: prompt layers, ads (banner, interstitial, text link) and the no-ads purchase, run on
+    /// Prompt layers, ads (banner, interstitial, text link) and the no-ads purchase, run on
     /// the device with the server stand-in as ad and lead server.
     /// </summary>
-    public class Issue8_Ads_Layers_Tests
+    public class Ads_Layers_Tests
     {
         // ---- prompt layers ----
 

@@ -5,10 +5,10 @@ using Xunit;
 namespace EVTEREX.Tests
 {
     /// <summary>
-    /// Issue 6: the flyout menu, the settings overview and general settings, documents, contact,
+    /// The flyout menu, the settings overview and general settings, documents, contact,
     /// about, app recommendations and the links out of the app, driven on the device.
     /// </summary>
-    public class Issue6_Menu_Settings_Tests
+    public class Menu_Settings_Tests
     {
         /// <summary>
         /// A fresh data folder in which the one-off diagnostic-data layer (shown at random at the

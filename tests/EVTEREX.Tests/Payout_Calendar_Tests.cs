@@ -13,7 +13,7 @@ namespace EVTEREX.Tests
     /// The payout calendar against the server stand-in: calendar download, month detail, month
     /// list, year list, amount and bonus updates, news.
     /// </summary>
-    public class Issue4_Payout_Calendar_Tests
+    public class Payout_Calendar_Tests
     {
         static readonly string Sample_Dir = Path.Combine(Device_Run.Repo_Root, "stubs", "ApiServer", "data");
 

@@ -15,7 +15,7 @@ namespace EVTEREX.Tests
     /// logout, account settings, forgotten data, self edit, delete, sync between two installs,
     /// device registration.
     /// </summary>
-    public class Issue7_User_Accounts_Tests
+    public class User_Accounts_Tests
     {
         // Menu numbers: logged out 1 = "Log in / register", 8 = My children, 11 = Settings;
         // logged in 1 = the user header, 7 = My children, 10 = Settings.
