@@ -255,33 +255,33 @@ namespace EVTEREX
 
             try
             {
-                var xjsonl = new ObservableCollection<viewmodelChild_List_Row>();
+                var Child_List_New = new ObservableCollection<viewmodelChild_List_Row>();
 
                 // Only children with status "Active" are listed, ordered by name.
-                var xsql = "SELECT * FROM child_list where Child_Status_For_Server=? order by Child_Name ASC";
+                var Child_Query = "SELECT * FROM child_list where Child_Status_For_Server=? order by Child_Name ASC";
 
-                var xresl = CoreDB.Query<ic_db.table_child_list>(xsql, "Active");
-                CoreLog.debug("App Refresh_Child_List go to work " + xresl.Count.ToString());
+                var Child_Rows = CoreDB.Query<ic_db.table_child_list>(Child_Query, "Active");
+                CoreLog.debug("App Refresh_Child_List go to work " + Child_Rows.Count.ToString());
                 CoreLog.debug("App Refresh_Child_List not null");
 
-                if (xresl.Count > 0)
+                if (Child_Rows.Count > 0)
                 {
 
-                    CoreLog.debug("App Refresh_Child_List over null Child_List_From_DB_New count " + xresl.Count.ToString());
-                    CoreLog.debugJSON("App Refresh_Child_List over null json", xresl);
+                    CoreLog.debug("App Refresh_Child_List over null Child_List_From_DB_New count " + Child_Rows.Count.ToString());
+                    CoreLog.debugJSON("App Refresh_Child_List over null json", Child_Rows);
 
-                    foreach (var xnl in xresl)
+                    foreach (var Child_Row in Child_Rows)
                     {
-                        CoreLog.debugJSON("App Refresh_Child_List while 1", xnl);
+                        CoreLog.debugJSON("App Refresh_Child_List while 1", Child_Row);
 
-                        if (xnl != null)
+                        if (Child_Row != null)
                         {
-                            var xjl = new viewmodelChild_List_Row(xnl);
-                            xjsonl.Add(xjl);
+                            var Child_List_Row = new viewmodelChild_List_Row(Child_Row);
+                            Child_List_New.Add(Child_List_Row);
 
                             // An adult child with no case number set turns the missing-case layer
                             // on. Nothing here turns it off again.
-                            if (xjl.Child_Age >= 18 && xjl.Child_Case == 0)
+                            if (Child_List_Row.Child_Age >= 18 && Child_List_Row.Child_Case == 0)
                             {
                                 Show_Child_Missing_Case_Layer = true;
                             }
@@ -292,7 +292,7 @@ namespace EVTEREX
 
                 // The whole collection is replaced rather than edited in place. If the query
                 // throws, the previous list stays as it was.
-                Pagemodel_Holder.Pagemodel_Global_Instance.Child_List_OC = xjsonl;
+                Pagemodel_Holder.Pagemodel_Global_Instance.Child_List_OC = Child_List_New;
                 return (true);
             }
             catch (Exception ex)
@@ -310,17 +310,17 @@ namespace EVTEREX
 
             try
             {
-                var xjsonl = new ObservableCollection<viewmodelNews>();
+                var News_List_New = new ObservableCollection<viewmodelNews>();
 
                 // "where 1" matches every row. News is listed newest first.
-                var xsql = "SELECT * FROM news_list where 1 order by News_DateTime DESC";
+                var News_Query = "SELECT * FROM news_list where 1 order by News_DateTime DESC";
 
-                var xresl = CoreDB.Query<table_news_list>(xsql);
-                if (xresl.Count > 0)
+                var News_Rows = CoreDB.Query<table_news_list>(News_Query);
+                if (News_Rows.Count > 0)
                 {
-                    foreach (var xnl in xresl)
+                    foreach (var News_Row in News_Rows)
                     {
-                        xjsonl.Add(new viewmodelNews(xnl));
+                        News_List_New.Add(new viewmodelNews(News_Row));
                     }
                 }
                 else
@@ -329,7 +329,7 @@ namespace EVTEREX
                     CoreRun.Save<DateTime>("News_Last_Update_DateTime", CoreClock.DateTimeNow(CoreClockFormat.DateTime).AddDays(-2));
                 }
 
-                Pagemodel_Holder.Pagemodel_News_Instance.News_List_OC = xjsonl;
+                Pagemodel_Holder.Pagemodel_News_Instance.News_List_OC = News_List_New;
                 return (true);
             }
             catch (Exception ex)
@@ -350,17 +350,17 @@ namespace EVTEREX
                 // Entries are set to an empty string, not removed, and earlier years keep their
                 // values.
                 CoreRun.Save<int>("Child_Payout_Cache_Version", 0);
-                var xdt = CoreClock.DateTimeNow();
-                for(int xi = 1; xi<=12; xi++)
+                var Year_DateTime = CoreClock.DateTimeNow();
+                for(int Month = 1; Month<=12; Month++)
                 {
-                    CoreRun.Save<string>("Child_Benefit_" + xdt.Year.ToString() + "-" + xi.ToString("00") + "_Sum", "");
-                    CoreRun.Save<string>("Child_Benefit_" + xdt.Year.ToString() + "-" + xi.ToString("00") + "_Bonus_Sum", "");
+                    CoreRun.Save<string>("Child_Benefit_" + Year_DateTime.Year.ToString() + "-" + Month.ToString("00") + "_Sum", "");
+                    CoreRun.Save<string>("Child_Benefit_" + Year_DateTime.Year.ToString() + "-" + Month.ToString("00") + "_Bonus_Sum", "");
                 }
-                xdt = xdt.AddYears(1);
-                for (int xi = 1; xi <= 12; xi++)
+                Year_DateTime = Year_DateTime.AddYears(1);
+                for (int Month = 1; Month <= 12; Month++)
                 {
-                    CoreRun.Save<string>("Child_Benefit_" + xdt.Year.ToString() + "-" + xi.ToString("00") + "_Sum", "");
-                    CoreRun.Save<string>("Child_Benefit_" + xdt.Year.ToString() + "-" + xi.ToString("00") + "_Bonus_Sum", "");
+                    CoreRun.Save<string>("Child_Benefit_" + Year_DateTime.Year.ToString() + "-" + Month.ToString("00") + "_Sum", "");
+                    CoreRun.Save<string>("Child_Benefit_" + Year_DateTime.Year.ToString() + "-" + Month.ToString("00") + "_Bonus_Sum", "");
                 }
 
             }
@@ -375,15 +375,15 @@ namespace EVTEREX
             CoreLog.debug("App Check_Kinderbonus start");
             // The check runs in the background. The method returns true as soon as it is started,
             // not when the check has finished.
-            var xtask1 = Task.Run(async () =>
+            var Check_Task = Task.Run(async () =>
             {
                 try
                 {
-                    var xlastcheckdt = CoreRun.Get<DateTime>("Month_Bonus_Last_Check_DateTime");
-                    CoreLog.debug("Month_Bonus_Last_Check_DateTime is " + xlastcheckdt.ToString());
+                    var Last_Check_DateTime = CoreRun.Get<DateTime>("Month_Bonus_Last_Check_DateTime");
+                    CoreLog.debug("Month_Bonus_Last_Check_DateTime is " + Last_Check_DateTime.ToString());
                     // The server is asked at most once every 14 days since the last saved check
                     // time.
-                    if (CoreClock.checkDaysDiffs(xlastcheckdt, CoreClockFormat.DateTime, 14))
+                    if (CoreClock.checkDaysDiffs(Last_Check_DateTime, CoreClockFormat.DateTime, 14))
                     {
 
                         // The check time is saved before the request is sent. A request that fails
@@ -401,35 +401,35 @@ namespace EVTEREX
 
                         if (Result.ContainsKey("Status"))
                         {
-                            var xres = Result["Status"].ToString();
-                            if (xres == "1")
+                            var Status = Result["Status"].ToString();
+                            if (Status == "1")
                             {
                                 if (Result.ContainsKey("Month_Bonus_1_Amount"))
                                 {
                                     // int.Parse throws on a value that is not a whole number. The
                                     // catch below logs it, and the stored amounts keep their old
                                     // values.
-                                    int xb1a = int.Parse(Result["Month_Bonus_1_Amount"].ToString());
+                                    int Bonus_1_Amount = int.Parse(Result["Month_Bonus_1_Amount"].ToString());
 
                                     // Only the amount of bonus 1 is compared with the stored
                                     // value. When it differs, the texts and amounts of all three
                                     // bonuses are stored.
-                                    if (xb1a != CoreRun.Get<int>("Month_Bonus_1_Amount"))
+                                    if (Bonus_1_Amount != CoreRun.Get<int>("Month_Bonus_1_Amount"))
                                     {
 
-                                        string xb1 = Result["Month_Bonus_1"].ToString();
-                                        CoreRun.Save<string>("Month_Bonus_1", xb1);
-                                        CoreRun.Save<int>("Month_Bonus_1_Amount", xb1a);
+                                        string Bonus_1_Month = Result["Month_Bonus_1"].ToString();
+                                        CoreRun.Save<string>("Month_Bonus_1", Bonus_1_Month);
+                                        CoreRun.Save<int>("Month_Bonus_1_Amount", Bonus_1_Amount);
 
-                                        string xb2 = Result["Month_Bonus_2"].ToString();
-                                        CoreRun.Save<string>("Month_Bonus_2", xb2);
-                                        int xb2a = int.Parse(Result["Month_Bonus_2_Amount"].ToString());
-                                        CoreRun.Save<int>("Month_Bonus_2_Amount", xb2a);
+                                        string Bonus_2_Month = Result["Month_Bonus_2"].ToString();
+                                        CoreRun.Save<string>("Month_Bonus_2", Bonus_2_Month);
+                                        int Bonus_2_Amount = int.Parse(Result["Month_Bonus_2_Amount"].ToString());
+                                        CoreRun.Save<int>("Month_Bonus_2_Amount", Bonus_2_Amount);
 
-                                        string xb3 = Result["Month_Bonus_3"].ToString();
-                                        CoreRun.Save<string>("Month_Bonus_3", xb3);
-                                        int xb3a = int.Parse(Result["Month_Bonus_3_Amount"].ToString());
-                                        CoreRun.Save<int>("Month_Bonus_3_Amount", xb3a);
+                                        string Bonus_3_Month = Result["Month_Bonus_3"].ToString();
+                                        CoreRun.Save<string>("Month_Bonus_3", Bonus_3_Month);
+                                        int Bonus_3_Amount = int.Parse(Result["Month_Bonus_3_Amount"].ToString());
+                                        CoreRun.Save<int>("Month_Bonus_3_Amount", Bonus_3_Amount);
 
                                         // The cache is reset before the list is reloaded, so sums
                                         // computed afterwards use the new bonus amounts.
