@@ -458,16 +458,16 @@ namespace MideLor
                     if (App_Databases_Backup_Old_Tables.ContainsKey(table_App_Database_Name)
                         && correct_not__not == true)
                     {
-                        var xx = App_Databases_Backup_Old_Tables[table_App_Database_Name];
-                        CoreLog.debug("CoreDB Renew_DB " + table_App_Database_Name + " add " + xx.Count + " entries");
+                        var Backup_Rows = App_Databases_Backup_Old_Tables[table_App_Database_Name];
+                        CoreLog.debug("CoreDB Renew_DB " + table_App_Database_Name + " add " + Backup_Rows.Count + " entries");
 
                         // The restore runs through the type's mapping, so columns that the new
                         // schema dropped are lost. New columns take their defaults. A row-count
                         // mismatch after the insert is not reported.
-                        InsertAll(xx, true);
+                        InsertAll(Backup_Rows, true);
 
                         var query = "SELECT * FROM " + table_App_Database_Name + " where 1";
-                        if (Query(new TableMapping(table_App_Database_Type), query).Count == xx.Count)
+                        if (Query(new TableMapping(table_App_Database_Type), query).Count == Backup_Rows.Count)
                         {
                             CoreLog.debug("CoreDB Renew_DB " + table_App_Database_Name + " works perfect!");
                         }
