@@ -560,10 +560,10 @@ namespace EasyCalendarControl
 
                             // The key is a fixed, culture-independent yyyy-MM-dd string, so
                             // lookups in the marker list match whatever the current culture is.
-                            string abc1a = Date_Local.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                            string Date_Key = Date_Local.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                             // The column index is the one just filled: Week_While_List.Count - 1
                             // after the Add.
-                            CalendarControlModelMe.Day_Position_Dictonary.Add(new Date_Position(abc1a, CalendarControlModelMe.Calendar_Week_List_OC.Count, Week_While_List.Count - 1));
+                            CalendarControlModelMe.Day_Position_Dictonary.Add(new Date_Position(Date_Key, CalendarControlModelMe.Calendar_Week_List_OC.Count, Week_While_List.Count - 1));
                         }
                         else
                         {
