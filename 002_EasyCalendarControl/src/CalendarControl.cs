@@ -317,7 +317,6 @@ namespace EasyCalendarControl
             Console.WriteLine("CalendarControl start CalendarDate " + this.Date.ToString());
 
             Frame MyFrame = new Frame { Style = (Style)Application.Current.Resources["Calender_Main"], IsClippedToBounds = true };
-            Frame XF_Frame = MyFrame;
 
 
             Content_Grid = new Grid { BackgroundColor = Color.Transparent, Margin = 0, Padding = 0, ColumnSpacing = 0, RowSpacing = 0 };
@@ -392,13 +391,13 @@ namespace EasyCalendarControl
                 Content_Grid = new Grid { BackgroundColor = Color.Transparent, Margin = 0, Padding = 0, ColumnSpacing = 0, RowSpacing = 0 };
                 MyStackLayout.Children.Add(Content_Grid);
 
-                XF_Frame.Content = MyStackLayout;
+                MyFrame.Content = MyStackLayout;
             }
             else
             {
-                XF_Frame.Content = Content_Grid;
+                MyFrame.Content = Content_Grid;
             }
-            Content = XF_Frame;
+            Content = MyFrame;
 
             // This is a no-op while Date is still DateTime.MinValue.
             Calendar_Redraw();
@@ -627,13 +626,12 @@ namespace EasyCalendarControl
             {
                 StackLayout MyStackLayout = new StackLayout();
                 IconLabel Icon1_Label = new IconLabel { Style = (Style)Application.Current.Resources["Calender_Day_Icon"] };
-                IconLabel Test_Label = Icon1_Label;
                 #region Content_Field_Marker
-                Test_Label.SetBinding(Label.TextProperty, "Week_Field_" + (From_Left + 1).ToString() + "_Icon");
-                Test_Label.SetBinding(Label.TextColorProperty, "Week_Field_" + (From_Left + 1).ToString() + "_TextColor");
+                Icon1_Label.SetBinding(Label.TextProperty, "Week_Field_" + (From_Left + 1).ToString() + "_Icon");
+                Icon1_Label.SetBinding(Label.TextColorProperty, "Week_Field_" + (From_Left + 1).ToString() + "_TextColor");
                 #endregion Content_Field_Marker
                 MyStackLayout.Children.Add(Week_Label);
-                MyStackLayout.Children.Add(Test_Label);
+                MyStackLayout.Children.Add(Icon1_Label);
                 Week_Frame.Content = MyStackLayout;
             }
             else
