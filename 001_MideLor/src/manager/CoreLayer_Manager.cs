@@ -89,7 +89,7 @@ namespace MideLor.manager
             // cooldown below has already passed and prompts are not blocked.
             if (!CorePreferences.ContainsKey("Last_Layer_DateTime"))
             {
-                CoreRun.Save<DateTime>("Last_Layer_DateTime", (DateTime)CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC).AddHours(-5));
+                CoreRun.Save<DateTime>("Last_Layer_DateTime", CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC).AddHours(-5));
             }
 
             // Cooldown: if "Last_Layer_DateTime" is less than 2 hours old, every prompt below is
@@ -342,7 +342,7 @@ namespace MideLor.manager
 
                 // The time is saved before the ad is requested, so the 4-hour reshow gap counts
                 // from this attempt even if the ad later fails to load.
-                CoreRun.Save<DateTime>("Interstitial_Last_DateTime", (DateTime)CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
+                CoreRun.Save<DateTime>("Interstitial_Last_DateTime", CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
                 Interstitial_Check();
             }
 

@@ -61,7 +61,7 @@ namespace MideLor.manager
 
                             // The sync time is stored as soon as creation has been queued, not
                             // when it finishes.
-                            CoreRun.Save<DateTime>("Notification_" + Notification_Type_In + "_Last_Sync_DateTime", (DateTime)CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
+                            CoreRun.Save<DateTime>("Notification_" + Notification_Type_In + "_Last_Sync_DateTime", CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
                         }
                     }
 
@@ -98,7 +98,7 @@ namespace MideLor.manager
 
                         DependencyService.Get<INotification_Manager>().Create_Type_Notification(Notification_Type_In, Notification_Interval);
 
-                        CoreRun.Save<DateTime>("Notification_" + Notification_Type_In + "_Last_Sync_DateTime", (DateTime)CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
+                        CoreRun.Save<DateTime>("Notification_" + Notification_Type_In + "_Last_Sync_DateTime", CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
                     }
 
                     Notification_Sync_Is_Running = false;
@@ -136,7 +136,7 @@ namespace MideLor.manager
 
                         DependencyService.Get<INotification_Manager>().Create_Type_Notification(Notification_Type_In, Notification_Interval);
 
-                        CoreRun.Save<DateTime>("Notification_" + Notification_Type_In + "_Last_Sync_DateTime", (DateTime)CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
+                        CoreRun.Save<DateTime>("Notification_" + Notification_Type_In + "_Last_Sync_DateTime", CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
                     }
                 }
             }

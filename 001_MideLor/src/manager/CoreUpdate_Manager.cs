@@ -34,7 +34,7 @@ namespace MideLor.manager
                 if (CoreClock.checkDaysDiffs(CoreRun.Get<DateTime>("CoreUpdate_Manager_Last_DateTime"), CoreClockFormat.Clock_Format_UTC, Check_After_Days))
                 {
                     await CheckAndOpenAppStoreAsync();
-                    CoreRun.Save<DateTime>("CoreUpdate_Manager_Last_DateTime", (DateTime)CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
+                    CoreRun.Save<DateTime>("CoreUpdate_Manager_Last_DateTime", CoreClock.DateTimeNow(CoreClockFormat.Clock_Format_UTC));
                 }
             }
         }
