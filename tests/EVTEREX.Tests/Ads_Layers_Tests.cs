@@ -203,9 +203,14 @@ namespace EVTEREX.Tests
             });
             try
             {
-                string output = Session_With_Ads("http://127.0.0.1:" + port + "/ads/", New_Data(api, 0, ("IADSBanner", null)), api, "menu", "tap 4");
+                string data = New_Data(api, 0, ("IADSBanner", null));
+                File.WriteAllText(Path.Combine(data, "home", ".local", "share", "Debug_Activate.txt"), "");
+                string output = Session_With_Ads("http://127.0.0.1:" + port + "/ads/", data, api, "menu", "tap 4");
                 Assert.DoesNotContain("Second banner", First_Screen(output));
                 Assert.Contains("Second banner", Device_Run.Last_Screen(output));
+                // The first banner's listener hears of its failure, and only the second one of the second banner.
+                Assert.Single(Regex.Matches(Log(data), "Ads AdsListener OnAdFailedToLoad"));
+                Assert.Single(Regex.Matches(Log(data), "Ads AdsListener OnAdLoaded"));
             }
             finally
             {

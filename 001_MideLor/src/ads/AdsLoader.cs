@@ -21,8 +21,7 @@ namespace MideLor.ads
         static readonly object _locker_interstitial = new object();
 
         /// <summary>
-        /// Listeners are kept across calls, so every later interstitial result is reported to every
-        /// listener registered so far.
+        /// Listeners wait here for the result of the next request, then they are removed.
         /// </summary>
         private static List<AdsListener> Interstitial_AdsListener_List = new List<AdsListener>();
         private static Boolean Load_Interstitial_Request_Running = false;
@@ -160,6 +159,8 @@ namespace MideLor.ads
                                 }
                             }
                         }
+                        // Each listener hears one result, so the list is emptied once all were told.
+                        Interstitial_AdsListener_List.Clear();
                     }
 
                     // Clears the busy flag so the next call sends a new request.
@@ -168,9 +169,14 @@ namespace MideLor.ads
             }
             catch (Exception e)
             {
-                // Exceptions are only logged, and no listener hears about this attempt.
+                // The listeners are told of the failure, as of a reply without an ad.
                 Load_Interstitial_Request_Running = false;
                 CoreExceptionHandler.SentryMideLorException(e);
+                foreach (AdsListener _adsListener in Interstitial_AdsListener_List)
+                {
+                    _adsListener.OnAdFailedToLoad(null, e.Message);
+                }
+                Interstitial_AdsListener_List.Clear();
             }
         }
 
@@ -316,6 +322,8 @@ namespace MideLor.ads
                                 }
                             }
                         }
+                        // Each listener hears one result, so the list is emptied once all were told.
+                        Banner_AdsListener_List.Clear();
                     }
 
                     // Reached only for a non-empty placement.
@@ -324,9 +332,14 @@ namespace MideLor.ads
             }
             catch (Exception e)
             {
-                // Logged only. Listeners are not told of the failure.
+                // The listeners are told of the failure, as of a reply without an ad.
                 Load_Banner_Request_Running = false;
                 CoreExceptionHandler.SentryMideLorException(e);
+                foreach (AdsListener _adsListener in Banner_AdsListener_List)
+                {
+                    _adsListener.OnAdFailedToLoad(null, e.Message);
+                }
+                Banner_AdsListener_List.Clear();
             }
         }
 
@@ -351,7 +364,7 @@ namespace MideLor.ads
         internal static void Load_Textlink_Ads(String Placement_ID, String SubCode, AdsListener adsListener, Int32 Ads_ID = 0)
         {
 
-            // The listener stays registered for all later text-link results.
+            // The listener stays registered until the next text-link result.
             if (adsListener != null) { Textlink_AdsListener_List.Add(adsListener); }
 
             try
@@ -466,6 +479,8 @@ namespace MideLor.ads
                                 }
                             }
                         }
+                        // Each listener hears one result, so the list is emptied once all were told.
+                        Textlink_AdsListener_List.Clear();
                     }
                     Load_Textlink_Request_Running = false;
                 }
@@ -474,6 +489,11 @@ namespace MideLor.ads
             {
                 Load_Textlink_Request_Running = false;
                 CoreExceptionHandler.SentryMideLorException(e);
+                foreach (AdsListener _adsListener in Textlink_AdsListener_List)
+                {
+                    _adsListener.OnAdFailedToLoad(null, e.Message);
+                }
+                Textlink_AdsListener_List.Clear();
             }
         }
     }
