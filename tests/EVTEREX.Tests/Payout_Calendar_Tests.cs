@@ -67,6 +67,13 @@ namespace EVTEREX.Tests
                 Assert.DoesNotContain("The payout dates are being loaded", stored);
                 Assert.Contains("The payout dates for this year have not been loaded yet", stored);
 
+                // Without a connection the button keeps the stored dates.
+                Device_Run.Session(data, null, "tap 2", "wait 1");
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(data, "home", ".config", "kindergeld.db3")))
+                {
+                    Assert.NotEqual(0, db.ExecuteScalar<int>("select count(*) from pay_date_list"));
+                }
+
                 string loaded = Device_Run.Last_Screen(Device_Run.Session(data, new_Url, "tap 2"));
                 Assert.Contains("Payout dates for end number 3", loaded);
                 Assert.Equal(12, Regex.Matches(loaded, "/" + year + @"\s+\(").Count);

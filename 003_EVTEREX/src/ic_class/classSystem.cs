@@ -342,9 +342,6 @@ namespace EVTEREX.ic_class
             MideLor.debug.CoreLog.debug("classSystem Calendar_List_Create_New start");
             try
             {
-                // tabelle löschen, da sie die Daten der csv datei enthalten wird
-                CoreDB.Execute("DELETE FROM pay_date_list where 1");
-
                 // The server sends the calendar as pipe-separated CSV whose header names must
                 // match table_pay_date_list properties.
                 var csvConfig = new CsvHelper.Configuration.CsvConfiguration(System.Globalization.CultureInfo.InvariantCulture)
@@ -390,6 +387,9 @@ namespace EVTEREX.ic_class
 
                         MideLor.debug.CoreLog.debugJSON("classSystem Calendar_List_Create_New got some data", Write_Out_DB);
 
+                        // tabelle löschen, da sie die Daten der csv datei enthalten wird
+                        // Only now that the new dates are read, so a failed download keeps the old ones.
+                        CoreDB.Execute("DELETE FROM pay_date_list where 1");
                         CoreDB.InsertAll(Write_Out_DB, true);
 
                         // The next pay month may have been looked up before these dates were
