@@ -63,9 +63,8 @@ namespace MideLor
 
         public static long getHoursDiffs(DateTime DateTime_End)
         {
-            // Hours is only the hour component of the span, 0 to 23, not the total. A gap of 1 day
-            // 3 hours returns 3.
-            return DateTimeNow().Subtract(DateTime_End).Hours;
+            // Total hours of the span, so a gap of 1 day 3 hours returns 27.
+            return (long)DateTimeNow().Subtract(DateTime_End).TotalHours;
         }
 
         public static long getDaysDiffs(DateTime DateTime_End)
