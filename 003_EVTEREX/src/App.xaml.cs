@@ -123,7 +123,7 @@ namespace EVTEREX
                     case "Notification_Silence":
                     case "Notification_Vibrate":
                     case "Notification_LED":
-                        Sync_User_And_Notification();
+                        await Sync_User_And_Notification();
                         break;
 
                     // A change to the benefit end number re-checks the flyout default page and
@@ -153,7 +153,7 @@ namespace EVTEREX
 
         }
 
-        private async void Sync_User_And_Notification()
+        private async Task Sync_User_And_Notification()
         {
             await Task.Run(async () =>
             {
@@ -241,12 +241,19 @@ namespace EVTEREX
                 });
             }
 
-            await Task.Run(async () =>
+            try
             {
-                DependencyService.Get<MideLor.interfaces.IUser_Manager>().Sync_User_Data();
-                CoreNotification_Manager.Resync_Type_Notification("Child_Birthday");
-                CoreNotification_Manager.Resync_Type_Notification("KGZAlarm");
-            });
+                await Task.Run(async () =>
+                {
+                    DependencyService.Get<MideLor.interfaces.IUser_Manager>().Sync_User_Data();
+                    CoreNotification_Manager.Resync_Type_Notification("Child_Birthday");
+                    CoreNotification_Manager.Resync_Type_Notification("KGZAlarm");
+                });
+            }
+            catch (Exception ex)
+            {
+                CoreExceptionHandler.SentryException(ex);
+            }
         }
 
         public static async Task<bool> Refresh_Child_List()
