@@ -220,7 +220,8 @@ namespace EVTEREX.Tests
                 File.WriteAllBytes(db + "-wal", new byte[0]);
                 File.WriteAllBytes(db + "-shm", new byte[0]);
 
-                string[] s = Run(data, api, "tap 2", "tap 2", "wait 1").Split("\n> ");
+                // The error report goes out in the background, so the phone stays on a little longer.
+                string[] s = Run(data, api, "tap 2", "tap 2", "wait 3").Split("\n> ");
                 Assert.Contains("-- layer (layerDB_Must_Be_Repaired) --", s[0]);
                 Assert.DoesNotContain("-- layer", s[1]);
                 Assert.Contains("(Download payout dates)", s[1]);
